@@ -1,0 +1,7 @@
+namespace BrariTro.Episode1.Components
+{
+    public interface IWorkItem
+    {
+        void Perform();
+    }
+}

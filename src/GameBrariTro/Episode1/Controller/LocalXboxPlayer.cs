@@ -1,0 +1,59 @@
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework;
+
+namespace BrariTro.Episode1.Controller
+{
+    class LocalXboxPlayer : APlayer
+    {
+        GamePadState ActualState;
+        PlayerIndex index;
+        int id;
+        public LocalXboxPlayer(string Name, int playerID)
+            : base(Name)
+        {
+            id = playerID;
+            if (playerID >= 0 && playerID <= 3)
+            {
+                index = (PlayerIndex)playerID;
+            }
+        }
+        public override void Update()
+        {
+            base.Update();
+            ActualState = GamePad.GetState(index);
+            if (!ActualState.IsConnected)
+            {
+                return;
+            }
+            bool MoveLeft = ActualState.IsButtonDown(Buttons.DPadLeft) ||
+                            ActualState.IsButtonDown(Buttons.LeftThumbstickLeft);
+
+            SetState(MoveLeft, 1);
+
+            bool MoveRight = ActualState.IsButtonDown(Buttons.DPadRight) ||
+                                ActualState.IsButtonDown(Buttons.LeftThumbstickRight);
+            SetState(MoveRight, 3);
+
+            bool MoveUp = ActualState.IsButtonDown(Buttons.DPadUp) ||
+                            ActualState.IsButtonDown(Buttons.LeftThumbstickUp);
+            SetState(MoveUp, 0);
+
+            bool MoveDown = ActualState.IsButtonDown(Buttons.DPadDown) ||
+                            ActualState.IsButtonDown(Buttons.LeftThumbstickDown);
+            SetState(MoveDown, 2);
+
+            bool AttackLeft = ActualState.IsButtonDown(Buttons.A) ||
+                         ActualState.IsButtonDown(Buttons.LeftTrigger);
+            SetState(AttackLeft, 4);
+
+            bool AttackRight = ActualState.IsButtonDown(Buttons.B) ||
+                          ActualState.IsButtonDown(Buttons.LeftTrigger);
+
+            SetState(AttackRight, 5);
+        }
+
+        public override void Dispose()
+        {
+        }
+    }
+}
