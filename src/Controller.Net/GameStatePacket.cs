@@ -43,11 +43,11 @@ namespace BrariTro.Episode1.Controller.Net
         {
             get
             {
-                return Packet.GetInt32(GameStatePacket.SequenceLength + 1);
+                return Packet.GetInt32(GameStatePacket.SequenceLength + 2);
             }
             set
             {
-                Packet.SetInt32(value, GameStatePacket.SequenceLength + 1);
+                Packet.SetInt32(value, GameStatePacket.SequenceLength + 2);
             }
         }
 

@@ -505,6 +505,17 @@ namespace BrariTro.Episode1
 
         public void ShareAchievements()
         {
+            SocialNetwork.StatusShare.Share(PlayerAchievementsStatus);
+        }
+
+        public void PauseMusic()
+        {
+            MediaPlayer.Pause();
+        }
+
+        public void ResumeMusic()
+        {
+            MediaPlayer.Resume();
         }
 
         private void GoToMenu()
@@ -656,6 +667,7 @@ namespace BrariTro.Episode1
         public void SwitchToLevel()
         {
             IsMouseVisible = false;            
+            GameManager.Enabled = true;
             drawCallback = DrawLevel;
             updateCallback = UpdateLevel;
         }
@@ -932,7 +944,7 @@ namespace BrariTro.Episode1
 
         private void InitializeCharacterWin32(string name, string chPreset, int i, GroupMember[] remote, ref int j, ref int rg, out PlayableCharacter character, out APlayer player)
         {
-            character = new PlayableCharacter(this, new Vector2(i, -10), name, chPreset);
+            character = new PlayableCharacter(this, ActualLevel.Config.Respawns[i], name, chPreset);
 
             if (input.GetGamePad(ExtendedPlayerIndex.Five + i).IsAttached)
             {
@@ -1123,6 +1135,8 @@ namespace BrariTro.Episode1
             (MenuManager.Current.Displayables["checkBoxSoundEffects"] as Checkbox).IsChecked = BrariTroSettings.Current.PlaySoundEffects;
             (MenuManager.Current.Displayables["checkBoxTouch"] as Checkbox).IsChecked = BrariTroSettings.Current.ArrowController;
             ChboxCamera.IsChecked = BrariTroSettings.Current.DynamicCamera;
+            (MenuManager.Current.Displayables["checkBoxMusicPlayer"] as Checkbox).IsChecked = BrariTroSettings.Current.StartBackgroundMusic;
+            SoundPlayer.Muted = !BrariTroSettings.Current.PlaySoundEffects;
         }
 
         private void SaveSettings()
@@ -1428,6 +1442,7 @@ namespace BrariTro.Episode1
         {
             if (keyboardState.IsKeyDown(Keys.Escape) || GamePad.GetState(PlayerIndex.One).IsButtonDown(Buttons.Back))
             {
+                GameManager.Enabled = false;
                 GoToMenu();
                 updateCallback(gameTime);
                 return;
@@ -1665,7 +1680,7 @@ namespace BrariTro.Episode1
             try
             {
                 FieldInfo[] fields = typeof(Game).GetFields(BindingFlags.Instance | BindingFlags.NonPublic);
-                FieldInfo content_Field = fields.Single((f) => f.Name == "content");
+                FieldInfo content_Field = fields.Single((f) => f.Name == "_content");
                 content_Field.SetValue(this, content);
 
                 var content_LoadContentMethod = filter.GetMethod("LoadContent", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);

@@ -735,7 +735,7 @@ namespace BrariTro.Episode1.Controller
             if (Status.Attacking)
             {
                 float progress;
-                if (Status.AttackRightHand)
+                if (!Status.AttackRightHand)
                 {
                     progress = AnimationPlayer.GetTakeProgress("Punch");
                 }

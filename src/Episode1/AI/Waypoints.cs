@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using System.IO;
 using System.Xml.Serialization;
-using BrariTro.Episode1.Controller.PlayerControl;
 using ExternalClasses.Util;
 
 

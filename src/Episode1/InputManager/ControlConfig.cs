@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Input;
 using System.IO.IsolatedStorage;
 using System.Xml.Serialization;
 using System.IO;
-using BrariTro.Episode1.Controller.PlayerControl;
 
 namespace BrariTro.Episode1.Controller
 {

@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
 using BrariTro.Episode1.Levels;
 using BrariTro.Util;
-using BrariTro.Episode1.Components.Animation;
 
 namespace BrariTro.Episode1.Levels
 {

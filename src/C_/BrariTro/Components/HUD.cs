@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using CyviTia.XNA.Components;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using BrariTro.TextureMenu;

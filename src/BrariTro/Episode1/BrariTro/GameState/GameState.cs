@@ -16,13 +16,10 @@ using FarseerPhysics.Dynamics.Contacts;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Factories;
 using FarseerPhysics.Collision.Shapes;
-using ExternalClasses.Extensions;
 using Microsoft.Xna.Framework.Media;
 
 namespace BrariTro.Episode1.Components
 {
-    using GameElements;
-    using SubtitleUtils;
     using BrariTro.Episode1.Controller.AI;
 
     /// <summary>
@@ -211,7 +208,7 @@ namespace BrariTro.Episode1.Components
             }
 
 
-            if (this.type == GameType.CountDown)
+            if (this.type == GameType.Time)
             {
                 CountDown = true;
                 remainingTime = time;
@@ -473,7 +470,7 @@ namespace BrariTro.Episode1.Components
         public void Compare()
         {
 
-            if (PositionFactor == PositionFactors.Frags)
+            if (PositionFactor == PositionFactors.Kills)
             {
                 List<int> nrKills = new List<int>();
                 for (int i = 0; i < Statistics.Count; i++)

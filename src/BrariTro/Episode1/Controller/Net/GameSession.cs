@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BrariTro.Episode1.Actors.Net;
 using CyviTia.Phone.Net;
 using Microsoft.Xna.Framework;
 using BrariTro.Episode1.Components;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using BrariTro.Episode1.Actors;
 using BrariTro.Episode1.Components;
-using BrariTro.Episode1.Controller.PlayerOne;
 using CyviTia.Phone.Net;
 using BrariTro.Episode1.Levels;
 using System.Collections.Specialized;
@@ -49,7 +48,7 @@ namespace BrariTro.Episode1.Controller.Net
             this.session = session;
             gameStateSequenceSend = 1;
 
-            foreach (var data in this.game.players.Values)
+            foreach (NetPlayer data in this.game.players.Values)
             {
                 NetStats stats = new NetStats()
                 {

@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework;
-using CyviTia.XNA.Components;
 using BrariTro.Episode1.Controller;
 
 namespace BrariTro.Episode1.Components.CharacterActions

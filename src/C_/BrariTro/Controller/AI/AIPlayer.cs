@@ -139,7 +139,7 @@ namespace BrariTro.Episode1.Controller.AI
 
             WPNode next;
 
-            if (this.end.Behaviour == NodeBahaviour.AllowedWalkThrough)
+            if (this.end.Behaviour == NodeBahaviour.TurnBack)
             {
                 next = this.start;
             }

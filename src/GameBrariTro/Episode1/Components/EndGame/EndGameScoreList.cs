@@ -97,7 +97,7 @@ namespace BrariTro.Episode1.Components
 
             }
 
-            if (game.GameManager.getGameType() == GameBrariTro.GameTypeEnum.Versus && maxPlayers.Count > 1)
+            if (game.GameManager.PositionFactor == PositionFactors.Kills && maxPlayers.Count > 1)
             {
                 //Dynatoteri epidosi se periptwsi isovathias
                 int minDeaths = Int32.MaxValue;

@@ -1,0 +1,20 @@
+// Stand-in for Farseer Physics (XNA): fixture factory, written from the game's use of the engine.
+using FarseerPhysics.Collision.Shapes;
+using FarseerPhysics.Dynamics;
+using Microsoft.Xna.Framework;
+
+namespace FarseerPhysics.Factories
+{
+    public static class FixtureFactory
+    {
+        public static Fixture AttachCircle(float radius, float density, Body body, Vector2 offset)
+        {
+            return AttachCircle(radius, density, body, offset, null);
+        }
+
+        public static Fixture AttachCircle(float radius, float density, Body body, Vector2 offset, object userData)
+        {
+            return new Fixture(body, new CircleShape(radius, offset), density, userData);
+        }
+    }
+}

@@ -1,0 +1,141 @@
+using System;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using BrariTro.Episode1;
+using BrariTro.Episode1.Configuration;
+using BrariTro.Episode1.Controller;
+using BrariTro.Util;
+using CyviTia.XNA.RemoteController;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input.Touch;
+using Nuclex.Input;
+using Xunit;
+
+namespace BrariTro.Tests
+{
+    /// <summary>
+    /// Touch controls (the phone build's path), PC and Xbox gamepads, and the rectangle rules of the touch controls.
+    /// </summary>
+    [Collection("Game")]
+    public class InputTests
+    {
+        delegate int Attach(int type, int axes, int buttons, int hats);
+        delegate IntPtr Open(int device);
+        delegate int SetValue(IntPtr joystick, int index, short value);
+        delegate int Detach(int device);
+
+        readonly GameFixture fixture;
+
+        public InputTests(GameFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        // SDL's virtual joysticks, in MonoGame's own SDL library, stand for the pads this machine lacks
+        static T Sdl<T>(string name)
+        {
+            IntPtr sdl = (IntPtr)typeof(Game).Assembly.GetType("Sdl").GetField("NativeLibrary").GetValue(null);
+            return Marshal.GetDelegateForFunctionPointer<T>(NativeLibrary.GetExport(sdl, name));
+        }
+
+        // DesktopGL has no touch screen: the touches go in where a phone's would
+        static void Touch(TouchController controller, int id, TouchLocationState state, float x, float y)
+        {
+            typeof(TouchPanel).GetMethod("AddEvent", BindingFlags.Static | BindingFlags.NonPublic, null,
+                new[] { typeof(int), typeof(TouchLocationState), typeof(Vector2) }, null).Invoke(null, new object[] { id, state, new Vector2(x, y) });
+            controller.Update(new GameTime());
+        }
+
+        void PumpEvents()
+        {
+            object platform = typeof(Game).GetField("Platform", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(fixture.Game);
+            platform.GetType().GetMethod("SdlRunLoop", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(platform, null);
+            fixture.Step(1);
+        }
+
+        [Fact]
+        public void AttachedPadsLeadToPCAndXboxPlayersAndIcons()
+        {
+            GameBrariTro game = fixture.Game;
+            ModelPreset icons = game.ModelPresets["Controllers"];
+            MethodInfo menu = typeof(GameBrariTro).GetMethod("InitializeControllerMenu_Local", BindingFlags.Instance | BindingFlags.NonPublic);
+            menu.Invoke(game, null);
+            Assert.Same(icons["Keyboard1"].Texture, game.ControllerImages[0].Texture);
+
+            int pc = Sdl<Attach>("SDL_JoystickAttachVirtual")(0, 2, 2, 1);
+            int xbox = Sdl<Attach>("SDL_JoystickAttachVirtual")(1, 6, 15, 0);
+            try
+            {
+                IntPtr pcPad = Sdl<Open>("SDL_JoystickOpen")(pc);
+                Sdl<SetValue>("SDL_JoystickSetVirtualAxis")(pcPad, 1, -30000); // stick up
+                Sdl<SetValue>("SDL_JoystickSetVirtualHat")(pcPad, 0, 8); // pad left
+                Sdl<SetValue>("SDL_JoystickSetVirtualButton")(pcPad, 0, 1);
+                Sdl<SetValue>("SDL_JoystickSetVirtualButton")(Sdl<Open>("SDL_JoystickOpen")(xbox), 1, 1);
+                PumpEvents();
+                menu.Invoke(game, null);
+                Assert.Same(icons["GamepadPC"].Texture, game.ControllerImages[0].Texture);
+                Assert.Same(icons["GamepadXBOX"].Texture, game.ControllerImages[1].Texture);
+
+                Assembly assembly = typeof(APlayer).Assembly;
+                APlayer pcPlayer = (APlayer)Activator.CreateInstance(assembly.GetType("BrariTro.Episode1.Controller.LocalPCGamePadPlayer"), "pc", ExtendedPlayerIndex.Five);
+                APlayer xboxPlayer = (APlayer)Activator.CreateInstance(assembly.GetType("BrariTro.Episode1.Controller.LocalXboxPlayer"), "xbox", 0);
+                pcPlayer.Update();
+                xboxPlayer.Update();
+                Assert.Equal(0x13, pcPlayer.ControllerStateActual.ConvertToByte()); // up, left, attack
+                Assert.Equal(0x20, xboxPlayer.ControllerStateActual.ConvertToByte()); // block
+            }
+            finally
+            {
+                Sdl<Detach>("SDL_JoystickDetachVirtual")(xbox);
+                Sdl<Detach>("SDL_JoystickDetachVirtual")(pc);
+                PumpEvents();
+                menu.Invoke(game, null);
+            }
+            Assert.False(ExternalClasses.Controls.PCGamePad.input.GetGamePad(ExtendedPlayerIndex.Five).IsAttached);
+        }
+
+        [Fact]
+        public void TouchesReachTheTouchPlayer()
+        {
+            Rectangle window = fixture.Game.Window.ClientBounds;
+            TouchPanel.DisplayWidth = window.Width;
+            TouchPanel.DisplayHeight = window.Height;
+            TouchController controller = new TouchController(fixture.Game);
+            try
+            {
+                LocalTouchPlayer player = new LocalTouchPlayer("touch", controller);
+                Touch(controller, 1, TouchLocationState.Pressed, 61, 380);
+                Touch(controller, 1, TouchLocationState.Moved, 140, 380);
+                Assert.Equal(controller.ThumbstickDefault, controller.Thumbstick); // not dragged past its bounds
+                Touch(controller, 1, TouchLocationState.Moved, 110, 380);
+                Touch(controller, 2, TouchLocationState.Pressed, 690, 410);
+                player.Update();
+                Assert.Equal(new Rectangle(30, 330, 100, 100), controller.Thumbstick);
+                Assert.Equal(0x12, player.ControllerStateActual.ConvertToByte()); // left, attack
+                Touch(controller, 1, TouchLocationState.Released, 110, 380);
+                Touch(controller, 2, TouchLocationState.Released, 690, 410);
+                Assert.Equal(controller.ThumbstickDefault, controller.Thumbstick);
+
+                controller.UseArrows = true;
+                Touch(controller, 3, TouchLocationState.Pressed, 100, 60);
+                player.Update();
+                Assert.Equal(0x03, player.ControllerStateActual.ConvertToByte()); // up-left region: up, left
+                Touch(controller, 3, TouchLocationState.Released, 100, 60);
+            }
+            finally
+            {
+                fixture.Game.Components.Remove(controller);
+            }
+        }
+
+        [Fact]
+        public void RoundedAndCroppedTouchesAtTheEdge()
+        {
+            Rectangle rect = new Rectangle(0, 0, 10, 10);
+            Assert.True(rect.ContainsCropped(new Vector2(9.6f, 5)));
+            Assert.False(rect.ContainsRounded(new Vector2(9.6f, 5)));
+            Assert.True(rect.ContainsRounded(new Vector2(-0.4f, 5)));
+            Assert.Equal(new Rectangle(5, -2, 10, 10), rect.OffsetXY(new Vector2(5.7f, -2.7f)));
+        }
+    }
+}

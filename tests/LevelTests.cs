@@ -1,0 +1,146 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using BrariTro.Episode1.Components;
+using BrariTro.Episode1.Controller.AI;
+using BrariTro.Episode1.Levels;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+namespace BrariTro.Tests
+{
+    /// <summary>
+    /// The level files, the level editor's read and write path, the computer players' waypoint graph and the power-up timing.
+    /// </summary>
+    [Collection("Game")]
+    public class LevelTests
+    {
+        readonly GameFixture fixture;
+
+        public LevelTests(GameFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        [Fact]
+        public void LevelReadWithoutPhysicsSavedAndReadAgainIsTheSame()
+        {
+            List<IGameComponent> before = fixture.Game.Components.ToList();
+            string saved = Path.Combine(Path.GetTempPath(), "LevelTests_Level2.xml");
+            string savedAgain = Path.Combine(Path.GetTempPath(), "LevelTests_Level2_again.xml");
+            try
+            {
+                Level level = LevelConfig.LoadLevel(Path.Combine(AppContext.BaseDirectory, "Levels", "Level2.xml"), fixture.Game, false);
+
+                // the level puts its parts into the game; the particles drawn with the characters are the game's to place
+                Assert.Equal(level.Config.Platforms.Count, fixture.Game.Components.OfType<PlatformTile>().Count(p => p.body == null));
+                Assert.Equal(level.Config.PowerUpConfigs.Count, fixture.Game.Components.OfType<PowerUp>().Count());
+                Assert.Equal(level.Config.BackgroundItems.Count, fixture.Game.Components.OfType<BackgroundItem>().Count());
+                Assert.Contains((IGameComponent)level.Fluid, fixture.Game.Components);
+                Assert.Single(fixture.Game.Components.OfType<Background>());
+                Assert.Equal(1, fixture.Game.Components.Count(c => c.GetType().Name == "ParticleEffect"));
+                Assert.True(level.Config.Respawns.Count >= 4);
+                Assert.Equal(8, level.Config.Platforms[3].Transforms.Rotation.Z);
+
+                level.Config.SaveLevel(saved);
+                Level again = LevelConfig.LoadLevel(saved, fixture.Game, false);
+                again.Config.SaveLevel(savedAgain);
+
+                Assert.Equal(File.ReadAllText(saved), File.ReadAllText(savedAgain));
+                Assert.Equal(level.Config.Fluid.Position, again.Config.Fluid.Position);
+                Assert.Equal(level.Config.HudTextColors, again.Config.HudTextColors);
+                Assert.Equal(level.Config.ViewConfig.CameraConfig.CameraLookAt(), again.Config.ViewConfig.CameraConfig.CameraLookAt());
+                Assert.Equal(level.Config.Particles[1].Deserialize().MaxParticles, again.Config.Particles[1].Deserialize().MaxParticles);
+            }
+            finally
+            {
+                foreach (IGameComponent added in fixture.Game.Components.Except(before).ToList())
+                {
+                    fixture.Game.Components.Remove(added);
+                    (added as IDisposable)?.Dispose();
+                }
+                File.Delete(saved);
+                File.Delete(savedAgain);
+            }
+        }
+
+        [Fact]
+        public void DijkstraGivesTheShortestPathsOfTheLevelWaypoints()
+        {
+            Waypoints waypoints = new Waypoints("Levels\\Level1Waypoints.xml");
+            WPNode first = waypoints.AllWaypoints.Values.First();
+
+            waypoints.Dijkstra(first);
+
+            // Bellman-Ford on the same graph
+            Dictionary<WPNode, float> expected = waypoints.ToDictionary(n => n, n => n == first ? 0 : float.PositiveInfinity);
+            for (int i = 0; i < expected.Count; i++)
+            {
+                foreach (WPNode u in waypoints)
+                {
+                    foreach (WPNode v in u.Siblings)
+                    {
+                        expected[v] = Math.Min(expected[v], expected[u] + Vector2.Distance(u.Position, v.Position));
+                    }
+                }
+            }
+            foreach (WPNode node in waypoints)
+            {
+                Assert.Equal(expected[node], node.Distance, 3);
+                float length = 0;
+                for (WPNode n = node; n != first; n = n.DijkstraPredcessor)
+                {
+                    length += Vector2.Distance(n.Position, n.DijkstraPredcessor.Position);
+                }
+                Assert.Equal(node.Distance, length, 3);
+            }
+        }
+
+        [Fact]
+        public void PowerUpsShowAfterTheirWaitAtMostMaxOnScreenForShowTime()
+        {
+            PowerUpConfig config = PowerUpConfig.Default(Vector3.Zero);
+            config.MinTimeBeforeShow = 1;
+            config.MaxTimeBeforeShow = 2;
+            config.ShowTime = 3;
+            config.MaxPowerUpsOnScreen = 1;
+            List<PowerUp> powerUps = new List<PowerUp>();
+            powerUps.Add(new PowerUp(fixture.Game, config, 0, powerUps, false));
+            powerUps.Add(new PowerUp(fixture.Game, config, 1, powerUps, false));
+            Assert.All(powerUps, p => Assert.InRange(p.TimeToVisible, 1, 2));
+            Assert.All(powerUps, p => Assert.NotEqual(PowerUpType.None, p.NextType));
+            Assert.All(powerUps, p => Assert.False(p.Visible));
+
+            GameTime step = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(0.25));
+            float[] shownAt = { -1, -1 };
+            List<float> shownFor = new List<float>();
+            for (int i = 1; i <= 60; i++)
+            {
+                float time = i * 0.25f;
+                for (int p = 0; p < 2; p++)
+                {
+                    bool wasVisible = powerUps[p].Visible;
+                    powerUps[p].Update(step);
+                    if (!wasVisible && powerUps[p].Visible)
+                    {
+                        shownAt[p] = time;
+                    }
+                    else if (wasVisible && !powerUps[p].Visible)
+                    {
+                        shownFor.Add(time - shownAt[p]);
+                        Assert.InRange(powerUps[p].TimeToVisible, 1, 2);
+                    }
+                }
+                Assert.True(powerUps.Count(p => p.Visible) <= 1);
+                if (time == 2)
+                {
+                    Assert.Single(powerUps, p => p.Visible);
+                }
+            }
+            Assert.True(shownFor.Count >= 3);
+            Assert.All(shownFor, t => Assert.Equal(3, t, 3));
+            Assert.All(shownAt, t => Assert.True(t > 0));
+        }
+    }
+}

@@ -1,0 +1,199 @@
+using System;
+using System.Linq;
+using BrariTro.Episode1;
+using BrariTro.Episode1.Components;
+using BrariTro.TextureMenu;
+using ExternalClasses.Sounds;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Media;
+using SocialNetwork;
+using Xunit;
+
+namespace BrariTro.Tests
+{
+    /// <summary>
+    /// The rules of a match (GameStateManager): each game type's end, the end game's winner, kill streaks.
+    /// </summary>
+    [Collection("Game")]
+    public class MatchTests
+    {
+        readonly GameFixture fixture;
+        readonly GameBrariTro game;
+
+        public MatchTests(GameFixture fixture)
+        {
+            this.fixture = fixture;
+            game = fixture.Game;
+        }
+
+        /// <summary>
+        /// Starts a local match of two keyboard players, as Choose player's Start does, and waits for the level.
+        /// </summary>
+        GameStateManager Start(string gameType)
+        {
+            if (game.GameManager != null && !game.IsMouseVisible)
+            {
+                game.LeaveGame();
+            }
+            GameStateManager before = game.GameManager;
+            game.ListGameType.SelectedValue = gameType;
+            game.ListKillsCount.SelectedIndex = 0;
+            game.ListLivesCount.SelectedIndex = 0;
+            game.ListPlayerCount.SelectedValue = "2";
+            for (int i = 0; i < 2; i++)
+            {
+                game.PlayerNames[i].Text = "Fighter " + i;
+                game.ListCharacterModels[i].SelectedIndex = i;
+                game.AIStatuses[i].IsChecked = false;
+            }
+            game.StartGame();
+            for (int i = 0; i < 3000 && (game.GameManager == before || game.IsMouseVisible); i++)
+            {
+                fixture.Step(1);
+            }
+            Assert.False(game.IsMouseVisible, "the level did not start");
+            return game.GameManager;
+        }
+
+        void StepUntilOver(GameStateManager match)
+        {
+            for (int i = 0; i < 300 && !match.GameOver; i++)
+            {
+                fixture.Step(1);
+            }
+            Assert.True(match.GameOver);
+            Assert.Equal("EndGame", MenuManager.Current.ActualMenu);
+        }
+
+        void BackToMenus()
+        {
+            MenuManager.Current.SetMenu(MenuManager.Current.StartMenu, true);
+            fixture.Step(2);
+        }
+
+        bool[] Cups()
+        {
+            return game.EndGameMenu.IconsImages.Take(2).Select(c => c.Visible).ToArray();
+        }
+
+        [Fact]
+        public void FragLimitEndsAtTheLimitAndTheWinnerShares()
+        {
+            GameStateManager match = Start("Frag limit");
+            Assert.Equal(int.Parse(game.ListKillsCount.SelectedValue), match.MaxKills);
+            PlayerStats winner = match.Statistics[0], loser = match.Statistics[1];
+            for (int i = 0; i < match.MaxKills - 1; i++)
+            {
+                match.Kill(loser, winner.Character);
+            }
+            fixture.Step(2);
+            Assert.False(match.GameOver);
+            match.Kill(loser, winner.Character);
+            StepUntilOver(match);
+
+            Assert.Equal(match.MaxKills, winner.Kills);
+            Assert.Equal(new[] { true, false }, Cups());
+            Assert.StartsWith("You won BrariTro's Frag limit", game.PlayerAchievementsStatus);
+            Assert.True(MenuManager.Current.Displayables["buttonShare"].Visible);
+            game.ShareAchievements();
+            Assert.Equal(game.PlayerAchievementsStatus, StatusShare.Shared.Last());
+            BackToMenus();
+        }
+
+        [Fact]
+        public void TimeLimitCountsDownToZeroAndTiesGoToFewerDeaths()
+        {
+            GameStateManager match = Start("Time limit");
+            int minutes = int.Parse(game.ListLevelTime.SelectedValue.Substring(0, 2));
+            Assert.InRange(match.RemainingTime, TimeSpan.FromMinutes(minutes) - TimeSpan.FromSeconds(30), TimeSpan.FromMinutes(minutes));
+            TimeSpan was = match.RemainingTime;
+            fixture.Step(3);
+            Assert.True(match.RemainingTime < was);
+
+            PlayerStats first = match.Statistics[0], second = match.Statistics[1];
+            match.Kill(second, first.Character);
+            match.Kill(first, second.Character);
+            match.Kill(first, null);
+            match.RemainingTime = TimeSpan.FromSeconds(1.5);
+            fixture.Step(1);
+            Assert.Matches(@"^01\.\d$", game.Hud.Time);
+            StepUntilOver(match);
+
+            Assert.Equal(first.Kills, second.Kills);
+            Assert.Equal(new[] { false, true }, Cups());
+            Assert.StartsWith("Fighter 0's BrariTro Time limit", game.PlayerAchievementsStatus);
+            BackToMenus();
+        }
+
+        [Fact]
+        public void LiveLimitEndsWithOneFighterLeft()
+        {
+            GameStateManager match = Start("Live limit");
+            PlayerStats winner = match.Statistics[0], loser = match.Statistics[1];
+            int lives = int.Parse(game.ListLivesCount.SelectedValue);
+            Assert.Equal(lives, loser.Lives);
+            match.Kill(loser, winner.Character);
+            fixture.Step(2);
+            Assert.Equal((lives - 1).ToString(), game.Hud.ScorePlayers[1].Text);
+            Assert.Equal("Fighter 1", game.Hud.LabelPlayers[1].Text);
+            for (int i = 1; i < lives; i++)
+            {
+                match.Kill(loser, winner.Character);
+            }
+            StepUntilOver(match);
+
+            Assert.True(loser.Eliminated);
+            Assert.Equal(2, loser.Position);
+            Assert.Equal(new[] { true, false }, Cups());
+            BackToMenus();
+        }
+
+        [Fact]
+        public void FirstFallIsFirstBloodAndStreaksInterruptTheMusicThenItGoesOn()
+        {
+            GameStateManager match = Start("Time limit");
+            fixture.Step(2);
+            Assert.False(match.FirstBlood);
+            Assert.Equal(MediaState.Playing, MediaPlayer.State);
+            Song music = MediaPlayer.Queue.ActiveSong;
+            PlayerStats killer = match.Statistics[0], victim = match.Statistics[1];
+            victim.Character.Respawn(new Vector2(0, game.ActualLevel.Fluid.Config.Position.Y - 1));
+            for (int i = 0; i < 30 && !victim.Dead; i++)
+            {
+                fixture.Step(1);
+            }
+            Assert.True(match.FirstBlood);
+            Assert.Equal(1, victim.Deaths);
+            Assert.Equal(0, killer.Kills);
+
+            string[] popUps = { null, "DOUBLE KILL", "TRIPPLE KILL" };
+            for (int i = 0; i < 8; i++)
+            {
+                match.Kill(victim, killer.Character);
+                if (i > 0 && i < popUps.Length)
+                {
+                    Assert.Equal(popUps[i], killer.Character.PopUp.Text);
+                }
+                Assert.Equal(i == 7, MusicPlayer.Interrupted);
+            }
+            Assert.Equal("CHUCK NORRIS KILL", killer.Character.PopUp.Text);
+            Assert.Equal(8, killer.BestKillStreak);
+            Assert.NotEqual(music, MediaPlayer.Queue.ActiveSong);
+
+            match.Kill(killer, null);
+            Assert.Equal(0, killer.KillStreak);
+            Assert.Equal(8, killer.BestKillStreak);
+            for (int i = 0; i < 600 && MusicPlayer.Interrupted; i++)
+            {
+                fixture.Step(1);
+            }
+            Assert.Equal(music, MediaPlayer.Queue.ActiveSong);
+            Assert.Equal(MediaState.Playing, MediaPlayer.State);
+            game.LeaveGame();
+            fixture.Step(1);
+            Assert.Equal("EndGame", MenuManager.Current.ActualMenu);
+            Assert.False(MenuManager.Current.Displayables["buttonShare"].Visible);
+            BackToMenus();
+        }
+    }
+}

@@ -1,0 +1,153 @@
+using System.Collections.Generic;
+using System.Reflection;
+using BrariTro.Episode1.Configuration;
+using BrariTro.TextureMenu;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace BrariTro.Tests
+{
+    /// <summary>
+    /// The menus driven by the keyboard as a user drives them: items call the game's methods by name,
+    /// Back, popups, the modal message box, typed text.
+    /// </summary>
+    [Collection("Game")]
+    public class MenuTests
+    {
+        readonly GameFixture fixture;
+        readonly MenuManager menus;
+
+        public MenuTests(GameFixture fixture)
+        {
+            this.fixture = fixture;
+            menus = MenuManager.Current;
+            menus.HidePopup();
+            menus.SetMenu("MainMenu");
+            menus["MainMenu"].SelectedItem = 0;
+        }
+
+        // DesktopGL keeps the keys held down in this list; no real keyboard reaches Xvfb here
+        void Press(params Keys[] keys)
+        {
+            List<Keys> held = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            foreach (Keys key in keys)
+            {
+                held.Add(key);
+                fixture.Step(1);
+                held.Remove(key);
+                fixture.Step(1);
+            }
+        }
+
+        void Type(string text)
+        {
+            MethodInfo onTextInput = typeof(GameWindow).GetMethod("OnTextInput", BindingFlags.Instance | BindingFlags.NonPublic);
+            foreach (char character in text)
+            {
+                onTextInput.Invoke(fixture.Game.Window, new object[] { new TextInputEventArgs(character) });
+            }
+            fixture.Step(1);
+        }
+
+        void Select(string menu, string item)
+        {
+            menus[menu].SelectedItem = menus[menu].MenuItems.IndexOf(menus.Displayables[item]);
+        }
+
+        [Fact]
+        public void NewGameOpensFromTheMainMenuAndBackForgetsWhatWasNotApplied()
+        {
+            Press(Keys.Enter);
+
+            Assert.Equal("NewGame", menus.ActualMenu);
+            Assert.True(menus.Displayables["listKillsCount"].Visible);
+            Assert.False(menus.Displayables["listLevelTime"].Visible);
+
+            Select("NewGame", "listGameType");
+            Press(Keys.Right);
+            Assert.Equal("Time limit", fixture.Game.ListGameType.SelectedValue);
+            Assert.True(menus.Displayables["listLevelTime"].Visible);
+
+            Press(Keys.Escape);
+
+            Assert.Equal("MainMenu", menus.ActualMenu);
+            Assert.Equal("Frag limit", fixture.Game.ListGameType.SelectedValue);
+        }
+
+        [Fact]
+        public void CreateGameKeepsTheListsAndOpensChoosePlayer()
+        {
+            menus.NextMenu("NewGame");
+            Select("NewGame", "listPlayerCount");
+            Press(Keys.Right);
+            Select("NewGame", "menuItemCreateGame");
+
+            Press(Keys.Enter);
+
+            Assert.Equal("ChoosePlayer", menus.ActualMenu);
+            Assert.Equal(3, fixture.Game.PlayerCount);
+            Assert.True(fixture.Game.PlayerNames[2].Visible);
+            Assert.False(fixture.Game.PlayerNames[3].Visible);
+
+            Press(Keys.Escape);
+            Assert.Equal("NewGame", menus.ActualMenu);
+            Press(Keys.Escape);
+            Assert.Equal(3, fixture.Game.PlayerCount);
+            fixture.Game.ListPlayerCount.SelectedValue = "2";
+            fixture.Game.ListPlayerCount.SettingsApplied();
+        }
+
+        [Fact]
+        public void TwoPlayersWithOneNameGetWarningPopup1UntilItIsClosed()
+        {
+            bool warned = false;
+            menus["WarningPopup1"].MenuActivated += (sender, e) => warned = true;
+            menus.NextMenu("ChoosePlayer");
+            string name = fixture.Game.PlayerNames[0].Text;
+            Select("ChoosePlayer", "textBoxPlayer1");
+            Press(Keys.Back);
+            Type(name.Substring(name.Length - 1));
+            Assert.Equal(name, fixture.Game.PlayerNames[0].Text);
+            fixture.Game.PlayerNames[1].Text = name;
+            Select("ChoosePlayer", "startNewGame");
+
+            Press(Keys.Enter);
+
+            Assert.True(warned);
+            Press(Keys.Escape);
+            Assert.Equal("ChoosePlayer", menus.ActualMenu);
+            Press(Keys.Escape);
+            Assert.Equal("MainMenu", menus.ActualMenu);
+            fixture.Game.PlayerNames[1].Text = name + "2";
+        }
+
+        [Fact]
+        public void ModalMessageBoxHoldsTheKeysUntilTheCodeHidesIt()
+        {
+            menus.NextMenu("Network");
+
+            menus.ShowModalMessageBox("Please wait", false);
+            Press(Keys.Escape, Keys.Escape);
+            Assert.Equal("Network", menus.ActualMenu);
+
+            menus.HidePopup();
+            Press(Keys.Escape);
+            Assert.Equal("MainMenu", menus.ActualMenu);
+        }
+
+        [Fact]
+        public void TickingMusicInOptionsReachesTheSettings()
+        {
+            menus.NextMenu("Options");
+            Select("Options", "checkBoxMusicPlayer");
+            bool music = BrariTroSettings.Current.StartBackgroundMusic;
+
+            Press(Keys.Enter);
+
+            Assert.Equal(!music, BrariTroSettings.Current.StartBackgroundMusic);
+            Press(Keys.Enter);
+            Assert.Equal(music, BrariTroSettings.Current.StartBackgroundMusic);
+        }
+    }
+}
