@@ -98,6 +98,30 @@ namespace BrariTro.Tests
         }
 
         [Fact]
+        public void DijkstraTakesTheNodeWhoseDistanceDroppedAfterItWasQueued()
+        {
+            // queued in the order S, A, X, Z, B: X is first reached over the detour A, then over B
+            Waypoints waypoints = new Waypoints();
+            string[] names = { "S", "A", "X", "Z", "B" };
+            Vector2[] positions = { new Vector2(0, 0), new Vector2(0, 5), new Vector2(2, 0), new Vector2(3, 0), new Vector2(1, 0) };
+            for (int i = 0; i < names.Length; i++)
+            {
+                waypoints.AllWaypoints.Add(names[i], new WPNode { Name = names[i], Position = positions[i] });
+            }
+            Dictionary<string, WPNode> n = waypoints.AllWaypoints;
+            n["S"].ConnectTo(n["A"]);
+            n["A"].ConnectTo(n["X"]);
+            n["S"].ConnectTo(n["B"]);
+            n["B"].ConnectTo(n["X"]);
+            n["X"].ConnectTo(n["Z"]);
+
+            waypoints.Dijkstra(n["S"]);
+
+            Assert.Equal(3, n["Z"].Distance, 3);
+            Assert.Same(n["B"], n["X"].DijkstraPredcessor);
+        }
+
+        [Fact]
         public void PowerUpsShowAfterTheirWaitAtMostMaxOnScreenForShowTime()
         {
             PowerUpConfig config = PowerUpConfig.Default(Vector3.Zero);

@@ -22,6 +22,7 @@ namespace BrariTro.Tests
         {
             this.fixture = fixture;
             menus = MenuManager.Current;
+            Press(Keys.Escape); // a match left running by another test pauses: the menus take the keys again
             menus.HidePopup();
             menus.SetMenu("MainMenu");
             menus["MainMenu"].SelectedItem = 0;

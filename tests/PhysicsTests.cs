@@ -13,7 +13,7 @@ namespace BrariTro.Tests
 {
     /// <summary>
     /// The Farseer stand-in (stubs/FarseerPhysics) in the shapes the game builds: platforms, spheres,
-    /// sensors and the character's wheel on its motor joint, at the game's 60 steps a second.
+    /// sensors and the character's wheel on its motor joint, at the game's 30 steps a second (its TargetElapsedTime).
     /// </summary>
     public class PhysicsTests
     {
@@ -22,9 +22,9 @@ namespace BrariTro.Tests
 
         void Run(float seconds)
         {
-            for (int i = 0; i < seconds * 60; i++)
+            for (int i = 0; i < seconds * 30; i++)
             {
-                world.Step(1 / 60f);
+                world.Step(1 / 30f);
             }
         }
 
@@ -78,6 +78,18 @@ namespace BrariTro.Tests
             ball.ApplyLinearImpulse(new Vector2(0, 1));
             Run(0.2f);
             Assert.Equal(new[] { "end platform ball", "end ball platform" }, events.GetRange(2, 2));
+        }
+
+        [Fact]
+        public void FastBallStopsOnAThinPlatformInsteadOfPassingThrough()
+        {
+            BodyFactory.CreateRectangle(world, 2, 0.25f, 1, Vector2.Zero).IsStatic = true;
+            Body ball = Ball(new Vector2(0, 1)).Body;
+            ball.LinearVelocity = new Vector2(0, -15);
+
+            Run(0.5f);
+
+            Assert.Equal(0.125 + 0.2, ball.Position.Y, 0.01);
         }
 
         [Theory]
@@ -194,6 +206,8 @@ namespace BrariTro.Tests
                 game.ListCharacterModels[i].SelectedIndex = i;
                 game.AIStatuses[i].IsChecked = false;
             }
+            // one physics step (1/30 s) a frame
+            game.IsFixedTimeStep = false;
             GameStateManager before = game.GameManager;
             game.StartGame();
             for (int i = 0; i < 3000 && (game.GameManager == before || game.IsMouseVisible); i++)
@@ -207,36 +221,43 @@ namespace BrariTro.Tests
             Assert.True(a.Actions.WithinJumpAngle());
             Assert.Equal(0, a.CharPhysx.Torso.LinearVelocity.Length(), 1);
 
-            // runs right on its wheel at the motor's speed, then stops
+            // runs left on its wheel at the motor's speed, then stops
             Vector2 start = a.Position;
-            a.CharPhysx.MoveRight();
-            fixture.Step(30);
-            Assert.Equal(6 * 0.19f, a.CharPhysx.Torso.LinearVelocity.X, 1);
+            a.CharPhysx.MoveLeft();
+            fixture.Step(15);
+            Assert.Equal(-6 * 0.19f, a.CharPhysx.Torso.LinearVelocity.X, 1);
             a.CharPhysx.MotorStop();
-            fixture.Step(30);
+            fixture.Step(15);
             Assert.Equal(0, a.CharPhysx.Torso.LinearVelocity.X, 1);
-            Assert.True(a.Position.X > start.X + 0.3f);
+            Assert.InRange(a.Position.X - start.X, -0.9f, -0.4f);
             Assert.Equal(start.Y, a.Position.Y, 1);
 
             // jumps off the ground and lands again
             a.CharPhysx.Jump();
             fixture.Step(2);
             Assert.False(a.Actions.WithinJumpAngle());
-            Assert.True(a.CharPhysx.Torso.LinearVelocity.Y > 2);
-            fixture.Step(120);
+            float top = a.Position.Y;
+            for (int i = 0; i < 300 && !a.Actions.WithinJumpAngle(); i++)
+            {
+                fixture.Step(1);
+                top = System.Math.Max(top, a.Position.Y);
+            }
             Assert.True(a.Actions.WithinJumpAngle());
+            Assert.InRange(top - start.Y, 1f, 2.5f);
 
-            // a's fist (in front of it) touches b: b is stunned, credited to a, and knocked away
+            // a's fist (in front of it, facing right) touches b: b is stunned, credited to a, and knocked away
+            a.Direction = -1;
             b.CharPhysx.SetPosition(a.Position - new Vector2(a.Direction * 0.2f, 0), 0);
             a.CharPhysx.RFist.Sensor.Enabled = true;
             fixture.Step(1);
             Assert.True(b.Actions.Status.Stunned);
             Assert.Same(a, b.LastContactWith);
             Assert.False(a.CharPhysx.RFist.Sensor.Enabled);
-            fixture.Step(30);
-            Assert.True((b.Position.X - a.Position.X) * -a.Direction > 0.4f);
+            fixture.Step(15);
+            Assert.True(b.Position.X - a.Position.X > 0.4f);
 
             MenuManager.Current.SetMenu(MenuManager.Current.StartMenu, true);
+            game.IsFixedTimeStep = true;
             fixture.Step(2);
         }
     }

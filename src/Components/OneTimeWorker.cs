@@ -15,14 +15,17 @@ namespace BrariTro.Episode1.Components
 
         public void Schedule(IWorkItem wi)
         {
-            workItems.Enqueue(wi);
+            lock (workItems)
+                workItems.Enqueue(wi);
         }
 
         public override void Update(GameTime gameTime)
         {
             while (workItems.Count > 0)
             {
-                var item = workItems.Dequeue();
+                IWorkItem item;
+                lock (workItems)
+                    item = workItems.Dequeue();
 
                 item.Perform();
             }

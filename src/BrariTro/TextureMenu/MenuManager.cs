@@ -211,6 +211,20 @@ namespace BrariTro.TextureMenu
             MouseState mouse = Mouse.GetState();
             Menu menu = popup ?? Menus[ActualMenu];
             AMenuItem item = menu.Selected;
+            if (item != null && !menu.CanSelect(menu.SelectedItem))
+            {
+                // an item shown in place of the selected one (Ready and Not ready, Pause and Resume) takes the selection, else the next one
+                int swapped = menu.MenuItems.FindIndex(i => i.Visible && i.IsEnabled && i.Bounds == item.Bounds);
+                if (swapped >= 0)
+                {
+                    menu.SelectedItem = swapped;
+                }
+                else
+                {
+                    menu.Move(1);
+                }
+                item = menu.Selected;
+            }
             bool click = mouse.LeftButton == ButtonState.Pressed && oldMouse.LeftButton == ButtonState.Released && game.IsActive;
 
             if (!modal)

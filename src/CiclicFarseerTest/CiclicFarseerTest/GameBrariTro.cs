@@ -1276,7 +1276,7 @@ namespace BrariTro.Episode1
                 false,
                 SurfaceFormat.Color,
                 DepthFormat.Depth24Stencil8,
-                8,
+                0,
                 RenderTargetUsage.DiscardContents);
 
             ModelPresets = ModelCollector.Load(Content);

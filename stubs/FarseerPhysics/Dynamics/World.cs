@@ -18,6 +18,7 @@ namespace FarseerPhysics.Dynamics
         List<RevoluteJoint> joints = new List<RevoluteJoint>();
         List<Contact> contacts = new List<Contact>();
         Dictionary<long, Contact> pairs = new Dictionary<long, Contact>();
+        List<Contact> closing = new List<Contact>();
 
         public World(Vector2 gravity)
         {
@@ -44,9 +45,10 @@ namespace FarseerPhysics.Dynamics
                 }
             }
 
-            Collide();
+            Collide(dt);
 
             List<Contact> solid = contacts.FindAll(c => c.Solid);
+            solid.AddRange(closing);
             List<RevoluteJoint> active = joints.FindAll(j => j.Active);
             solid.ForEach(c => c.PrepareVelocity(dt));
             active.ForEach(j => j.PrepareVelocity(dt));
@@ -81,10 +83,12 @@ namespace FarseerPhysics.Dynamics
         }
 
         /// <summary>
-        /// Ends the contacts that no longer touch, begins the new ones.
+        /// Ends the contacts that no longer touch, begins the new ones; solid pairs that would
+        /// meet within this step are kept (without events) to stop them at the surface.
         /// </summary>
-        void Collide()
+        void Collide(float dt)
         {
+            closing.Clear();
             foreach (Contact c in contacts.ToArray())
             {
                 if (!c.Ended && (!c.FixtureA.Body.Collides(c.FixtureB.Body) || !c.Update()))
@@ -115,6 +119,10 @@ namespace FarseerPhysics.Dynamics
                     if (c.Update())
                     {
                         Begin(c);
+                    }
+                    else if (c.Solid && Vector2.Dot(c.FixtureA.Body.LinearVelocity - c.FixtureB.Body.LinearVelocity, c.Normal) * dt > c.Separation)
+                    {
+                        closing.Add(c);
                     }
                 }
             }
