@@ -131,8 +131,9 @@ namespace BrariTro.Tests
 
         void Punch(TestPlayer player, PlayableCharacter hitter, PlayableCharacter hit)
         {
-            hitter.Respawn(new Vector2(-0.2f, 0.1f));
-            hit.Respawn(new Vector2(0.25f, 0.1f));
+            // away from the level's power-ups
+            hitter.Respawn(new Vector2(-2.2f, 0.1f));
+            hit.Respawn(new Vector2(-1.75f, 0.1f));
             fixture.Step(30);
             Assert.Equal(-1, hitter.Direction);
             PlayableCharacter punchedBy = null;
@@ -175,6 +176,8 @@ namespace BrariTro.Tests
             PlayableCharacter fighter = Start(out players)[0];
             try
             {
+                fighter.Respawn(new Vector2(2.2f, 0.1f));
+                fixture.Step(10);
                 fighter.Actions.SetPowerUp(PowerUpType.SuperSpeed);
                 fixture.Step(1);
                 Assert.Equal("Super Speed", fighter.PopUp.Text);

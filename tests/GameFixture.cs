@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Diagnostics;
 using System.Reflection;
 using System.Threading;
@@ -14,8 +15,9 @@ namespace BrariTro.Tests
     /// </summary>
     public class GameFixture : IDisposable
     {
-        static readonly MethodInfo runQueued = typeof(Microsoft.Xna.Framework.Game).Assembly
-            .GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+        static readonly Type threading = typeof(Microsoft.Xna.Framework.Game).Assembly.GetType("Microsoft.Xna.Framework.Threading");
+        static readonly MethodInfo runQueued = threading.GetMethod("Run", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+        static readonly ICollection queued = (ICollection)threading.GetField("_queuedActions", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 
         public GameBrariTro Game { get; private set; }
 
@@ -35,14 +37,30 @@ namespace BrariTro.Tests
         }
 
         /// <summary>
-        /// Runs frames of the game, and the work that other threads handed to the game thread.
+        /// Runs frames of the game, and the work that loading threads hand to the game thread
+        /// (as long as they keep handing it on, so that a load does not wait a frame a texture).
         /// </summary>
         public void Step(int frames)
         {
             for (int i = 0; i < frames; i++)
             {
                 Game.RunOneFrame();
-                runQueued.Invoke(null, null);
+                bool loading = false;
+                Stopwatch idle = Stopwatch.StartNew();
+                while (idle.ElapsedMilliseconds < 5)
+                {
+                    if (queued.Count > 0)
+                    {
+                        runQueued.Invoke(null, null);
+                        loading = true;
+                        idle.Restart();
+                    }
+                    else if (!loading)
+                    {
+                        break;
+                    }
+                    Thread.Sleep(1);
+                }
             }
         }
 

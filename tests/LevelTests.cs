@@ -6,6 +6,7 @@ using BrariTro.Episode1.Components;
 using BrariTro.Episode1.Controller.AI;
 using BrariTro.Episode1.Levels;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
 using Xunit;
 
 namespace BrariTro.Tests
@@ -34,14 +35,22 @@ namespace BrariTro.Tests
                 Level level = LevelConfig.LoadLevel(Path.Combine(AppContext.BaseDirectory, "Levels", "Level2.xml"), fixture.Game, false);
 
                 // the level puts its parts into the game; the particles drawn with the characters are the game's to place
-                Assert.Equal(level.Config.Platforms.Count, fixture.Game.Components.OfType<PlatformTile>().Count(p => p.body == null));
-                Assert.Equal(level.Config.PowerUpConfigs.Count, fixture.Game.Components.OfType<PowerUp>().Count());
-                Assert.Equal(level.Config.BackgroundItems.Count, fixture.Game.Components.OfType<BackgroundItem>().Count());
-                Assert.Contains((IGameComponent)level.Fluid, fixture.Game.Components);
-                Assert.Single(fixture.Game.Components.OfType<Background>());
-                Assert.Equal(1, fixture.Game.Components.Count(c => c.GetType().Name == "ParticleEffect"));
+                List<IGameComponent> parts = fixture.Game.Components.Except(before).ToList();
+                Assert.Equal(level.Config.Platforms.Count, parts.OfType<PlatformTile>().Count(p => p.body == null));
+                Assert.Equal(level.Config.PowerUpConfigs.Count, parts.OfType<PowerUp>().Count());
+                Assert.Equal(level.Config.BackgroundItems.Count, parts.OfType<BackgroundItem>().Count());
+                Assert.Contains(level.Fluid, parts);
+                Assert.Single(parts.OfType<Background>());
+                Assert.Equal(1, parts.Count(c => c.GetType().Name == "ParticleEffect"));
                 Assert.True(level.Config.Respawns.Count >= 4);
                 Assert.Equal(8, level.Config.Platforms[3].Transforms.Rotation.Z);
+
+                // the level editor hands the game its own content manager
+                ContentManager content = fixture.Game.Content;
+                ContentManager editorContent = new ContentManager(fixture.Game.Services, "Content");
+                fixture.Game.LoadComponents(editorContent, typeof(BackgroundItem));
+                Assert.Same(editorContent, fixture.Game.Content);
+                fixture.Game.LoadComponents(content, typeof(BackgroundItem));
 
                 level.Config.SaveLevel(saved);
                 Level again = LevelConfig.LoadLevel(saved, fixture.Game, false);

@@ -105,7 +105,7 @@ namespace BrariTro.Tests
             bool warned = false;
             menus["WarningPopup1"].MenuActivated += (sender, e) => warned = true;
             menus.NextMenu("ChoosePlayer");
-            string name = fixture.Game.PlayerNames[0].Text;
+            string name = fixture.Game.PlayerNames[0].Text, second = fixture.Game.PlayerNames[1].Text;
             Select("ChoosePlayer", "textBoxPlayer1");
             Press(Keys.Back);
             Type(name.Substring(name.Length - 1));
@@ -120,7 +120,7 @@ namespace BrariTro.Tests
             Assert.Equal("ChoosePlayer", menus.ActualMenu);
             Press(Keys.Escape);
             Assert.Equal("MainMenu", menus.ActualMenu);
-            fixture.Game.PlayerNames[1].Text = name + "2";
+            fixture.Game.PlayerNames[1].Text = second;
         }
 
         [Fact]

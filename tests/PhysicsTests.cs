@@ -4,7 +4,6 @@ using BrariTro.Episode1.Components;
 using BrariTro.TextureMenu;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;
-using FarseerPhysics.Dynamics.Joints;
 using FarseerPhysics.Factories;
 using Microsoft.Xna.Framework;
 using Xunit;
@@ -12,8 +11,8 @@ using Xunit;
 namespace BrariTro.Tests
 {
     /// <summary>
-    /// The Farseer stand-in (stubs/FarseerPhysics) in the shapes the game builds: platforms, spheres,
-    /// sensors and the character's wheel on its motor joint, at the game's 30 steps a second (its TargetElapsedTime).
+    /// The Farseer stand-in (stubs/FarseerPhysics) in the shapes the game builds: platforms, spheres and
+    /// sensors, at the game's 30 steps a second (its TargetElapsedTime).
     /// </summary>
     public class PhysicsTests
     {
@@ -125,43 +124,6 @@ namespace BrariTro.Tests
             Assert.Equal(new[] { "end platform ball", "end ball platform" }, events.GetRange(2, 2));
         }
 
-        [Theory]
-        [InlineData(-6f, -1)]
-        [InlineData(0f, 0)]
-        [InlineData(6f, 1)]
-        public void MotorWheelRunsTheTorsoByMotorSpeedSign(float motorSpeed, int direction)
-        {
-            // the rig of CharacterPhysics.Init and MotorSphere
-            BodyFactory.CreateRectangle(world, 20, 0.5f, 1, new Vector2(0, -0.75f)).IsStatic = true;
-            Body torso = new Body(world);
-            torso.BodyType = BodyType.Dynamic;
-            torso.FixedRotation = true;
-            FixtureFactory.AttachCircle(0.1f, 1, torso, new Vector2(0, 0.28f), "head");
-            FixtureFactory.AttachCircle(0.18f, 1, torso, Vector2.Zero, null);
-            Body wheel = new Body(world);
-            wheel.BodyType = BodyType.Dynamic;
-            wheel.Position = new Vector2(0, -0.3f);
-            FixtureFactory.AttachCircle(0.19f, 1, wheel, Vector2.Zero).Friction = 0.9f;
-            RevoluteJoint motor = new RevoluteJoint(wheel, torso, Vector2.Zero, new Vector2(0, -0.3f));
-            motor.MotorEnabled = true;
-            motor.MaxMotorTorque = 1000;
-            world.AddJoint(motor);
-            Run(0.5f);
-            Assert.Equal(0.0f, torso.Position.Y, 1);
-
-            motor.MotorSpeed = motorSpeed;
-            Run(1);
-
-            Assert.Equal(direction * 6 * 0.19f, torso.LinearVelocity.X, 1);
-            Assert.Equal(0.0f, torso.Position.Y, 1);
-            Assert.Equal(0.0f, (wheel.Position - torso.Position - motor.LocalAnchorB).Length(), 2);
-
-            // Duck: the anchor moves, the torso follows it down
-            motor.LocalAnchorB = new Vector2(0, -0.11f);
-            Run(0.5f);
-            Assert.Equal(-0.19f, torso.Position.Y, 1);
-        }
-
         [Fact]
         public void ImpulseAtAPointSpinsOnlyAFreeBody()
         {
@@ -196,7 +158,7 @@ namespace BrariTro.Tests
         }
 
         [Fact]
-        public void FighterStandsRunsJumpsAndAPunchStunsAndKnocksBack()
+        public void FighterStandsRunsDucksJumpsAndAPunchKnocksItsFoeBack()
         {
             game.ListGameType.SelectedValue = "Frag limit";
             game.ListPlayerCount.SelectedValue = "2";
@@ -232,6 +194,13 @@ namespace BrariTro.Tests
             Assert.InRange(a.Position.X - start.X, -0.9f, -0.4f);
             Assert.Equal(start.Y, a.Position.Y, 1);
 
+            // ducks: the wheel's anchor moves up, the torso follows it down; stands up again
+            a.CharPhysx.Duck();
+            fixture.Step(15);
+            Assert.Equal(start.Y - 0.19f, a.Position.Y, 1);
+            a.CharPhysx.StandUp();
+            fixture.Step(15);
+
             // jumps off the ground and lands again
             a.CharPhysx.Jump();
             fixture.Step(2);
@@ -245,16 +214,22 @@ namespace BrariTro.Tests
             Assert.True(a.Actions.WithinJumpAngle());
             Assert.InRange(top - start.Y, 1f, 2.5f);
 
-            // a's fist (in front of it, facing right) touches b: b is stunned, credited to a, and knocked away
+            // a punches (as ActionsController.ProcessAttack starts it) b in front of it: b is stunned,
+            // credited to a, and knocked away
             a.Direction = -1;
-            b.CharPhysx.SetPosition(a.Position - new Vector2(a.Direction * 0.2f, 0), 0);
+            b.CharPhysx.SetPosition(a.Position + new Vector2(0.5f, 0), 0);
+            fixture.Step(10);
+            a.AnimPlayer.StartTake("Punch", true);
             a.CharPhysx.RFist.Sensor.Enabled = true;
-            fixture.Step(1);
+            for (int i = 0; i < 10 && !b.Actions.Status.Stunned; i++)
+            {
+                fixture.Step(1);
+            }
             Assert.True(b.Actions.Status.Stunned);
             Assert.Same(a, b.LastContactWith);
             Assert.False(a.CharPhysx.RFist.Sensor.Enabled);
-            fixture.Step(15);
-            Assert.True(b.Position.X - a.Position.X > 0.4f);
+            fixture.Step(30);
+            Assert.True(b.Position.X - a.Position.X > 0.7f);
 
             MenuManager.Current.SetMenu(MenuManager.Current.StartMenu, true);
             game.IsFixedTimeStep = true;

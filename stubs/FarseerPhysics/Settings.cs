@@ -1,4 +1,4 @@
-// Stand-in for Farseer Physics (XNA): the solver's settings, written from the game's use of the engine.
+// Stand-in for Farseer Physics (XNA): the solver's settings.
 using Microsoft.Xna.Framework;
 
 namespace FarseerPhysics

@@ -243,6 +243,7 @@ namespace BrariTro.TextureMenu
                             break;
                         }
                     }
+                    item = menu.Selected;
                 }
                 if (click)
                 {

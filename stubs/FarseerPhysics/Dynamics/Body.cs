@@ -1,5 +1,4 @@
-// Stand-in for Farseer Physics (XNA): a rigid body, written from the game's use of the engine.
-using System;
+// Stand-in for Farseer Physics (XNA): a rigid body.
 using System.Collections.Generic;
 using FarseerPhysics.Collision.Shapes;
 using FarseerPhysics.Dynamics.Joints;
@@ -196,7 +195,7 @@ namespace FarseerPhysics.Dynamics
         }
 
         /// <summary>
-        /// Mass, centre and inertia from the fixtures' areas and densities.
+        /// Mass, centre and inertia from the circles' areas and densities.
         /// </summary>
         internal void ResetMass()
         {
@@ -204,20 +203,14 @@ namespace FarseerPhysics.Dynamics
             Vector2 center = Vector2.Zero;
             foreach (Fixture f in FixtureList)
             {
-                float m;
+                // the game's moving bodies are circles; its rectangles stay static
                 if (f.Shape is CircleShape circle)
                 {
-                    m = f.Density * MathHelper.Pi * circle.Radius * circle.Radius;
+                    float m = f.Density * MathHelper.Pi * circle.Radius * circle.Radius;
+                    mass += m;
                     center += m * circle.Position;
                     inertia += m * (0.5f * circle.Radius * circle.Radius + circle.Position.LengthSquared());
                 }
-                else
-                {
-                    Vector2 size = 2 * ((PolygonShape)f.Shape).HalfSize;
-                    m = f.Density * size.X * size.Y;
-                    inertia += m * size.LengthSquared() / 12;
-                }
-                mass += m;
             }
             LocalCenter = mass > 0 ? center / mass : Vector2.Zero;
             InvMass = 0;

@@ -1,4 +1,4 @@
-// Stand-in for Farseer Physics (XNA): a shape on a body, with its contact events; written from the game's use of the engine.
+// Stand-in for Farseer Physics (XNA): a shape on a body, with its contact events.
 using FarseerPhysics.Collision.Shapes;
 using FarseerPhysics.Dynamics.Contacts;
 

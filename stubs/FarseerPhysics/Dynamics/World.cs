@@ -1,4 +1,4 @@
-// Stand-in for Farseer Physics (XNA): the world and its step (gravity, contacts, joints), written from the game's use of the engine.
+// Stand-in for Farseer Physics (XNA): the world and its step (gravity, contacts, joints).
 using System;
 using System.Collections.Generic;
 using FarseerPhysics.Collision.Shapes;

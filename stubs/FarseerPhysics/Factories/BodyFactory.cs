@@ -1,4 +1,4 @@
-// Stand-in for Farseer Physics (XNA): body factory, written from the game's use of the engine.
+// Stand-in for Farseer Physics (XNA): body factory.
 using FarseerPhysics.Collision.Shapes;
 using FarseerPhysics.Dynamics;
 using Microsoft.Xna.Framework;

@@ -1,4 +1,4 @@
-// Stand-in for Farseer Physics (XNA): fixture factory, written from the game's use of the engine.
+// Stand-in for Farseer Physics (XNA): fixture factory.
 using FarseerPhysics.Collision.Shapes;
 using FarseerPhysics.Dynamics;
 using Microsoft.Xna.Framework;

@@ -1,4 +1,4 @@
-// Stand-in for Farseer Physics (XNA): circle and box shapes, written from the game's use of the engine.
+// Stand-in for Farseer Physics (XNA): circle and box shapes.
 using Microsoft.Xna.Framework;
 
 namespace FarseerPhysics.Collision.Shapes

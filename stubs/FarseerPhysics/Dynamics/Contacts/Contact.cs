@@ -1,4 +1,4 @@
-// Stand-in for Farseer Physics (XNA): a contact between two fixtures and its geometry; written from the game's use of the engine.
+// Stand-in for Farseer Physics (XNA): a contact between two fixtures and its geometry.
 using System;
 using FarseerPhysics.Collision.Shapes;
 using Microsoft.Xna.Framework;

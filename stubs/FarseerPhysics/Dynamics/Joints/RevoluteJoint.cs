@@ -1,4 +1,4 @@
-// Stand-in for Farseer Physics (XNA): a pin joint with a motor, written from the game's use of the engine.
+// Stand-in for Farseer Physics (XNA): a pin joint with a motor.
 using Microsoft.Xna.Framework;
 
 namespace FarseerPhysics.Dynamics.Joints

@@ -227,6 +227,7 @@ namespace BrariTro.Episode1.Controller.Net
 
         void SendInfoRequests()
         {
+            repeated = 0;
             timerDownload.Start();
         }
 

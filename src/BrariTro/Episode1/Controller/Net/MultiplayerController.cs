@@ -288,6 +288,7 @@ namespace BrariTro.Episode1.Controller.Net
         {
             client.RemovePacketProcessor(ProcessControllerStatePacket);
             client.RemovePacketProcessor(ProcessGameStatePacket);
+            client.Presence.CollectionChanged -= Presence_CollectionChanged;
             workItemPool.Clear();
             players.Clear();
         }
