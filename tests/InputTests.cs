@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using BrariTro.Episode1;
-using BrariTro.Episode1.Configuration;
 using BrariTro.Episode1.Controller;
 using BrariTro.Util;
 using CyviTia.XNA.RemoteController;
@@ -20,9 +19,8 @@ namespace BrariTro.Tests
     public class InputTests
     {
         delegate int Attach(int type, int axes, int buttons, int hats);
-        delegate IntPtr Open(int device);
+        delegate IntPtr OnDevice(int device);
         delegate int SetValue(IntPtr joystick, int index, short value);
-        delegate int Detach(int device);
 
         readonly GameFixture fixture;
 
@@ -57,7 +55,7 @@ namespace BrariTro.Tests
         public void AttachedPadsLeadToPCAndXboxPlayersAndIcons()
         {
             GameBrariTro game = fixture.Game;
-            ModelPreset icons = game.ModelPresets["Controllers"];
+            var icons = game.ModelPresets["Controllers"];
             MethodInfo menu = typeof(GameBrariTro).GetMethod("InitializeControllerMenu_Local", BindingFlags.Instance | BindingFlags.NonPublic);
             menu.Invoke(game, null);
             Assert.Same(icons["Keyboard1"].Texture, game.ControllerImages[0].Texture);
@@ -66,11 +64,11 @@ namespace BrariTro.Tests
             int xbox = Sdl<Attach>("SDL_JoystickAttachVirtual")(1, 6, 15, 0);
             try
             {
-                IntPtr pcPad = Sdl<Open>("SDL_JoystickOpen")(pc);
+                IntPtr pcPad = Sdl<OnDevice>("SDL_JoystickOpen")(pc);
                 Sdl<SetValue>("SDL_JoystickSetVirtualAxis")(pcPad, 1, -30000); // stick up
                 Sdl<SetValue>("SDL_JoystickSetVirtualHat")(pcPad, 0, 8); // pad left
                 Sdl<SetValue>("SDL_JoystickSetVirtualButton")(pcPad, 0, 1);
-                Sdl<SetValue>("SDL_JoystickSetVirtualButton")(Sdl<Open>("SDL_JoystickOpen")(xbox), 1, 1);
+                Sdl<SetValue>("SDL_JoystickSetVirtualButton")(Sdl<OnDevice>("SDL_JoystickOpen")(xbox), 1, 1);
                 PumpEvents();
                 menu.Invoke(game, null);
                 Assert.Same(icons["GamepadPC"].Texture, game.ControllerImages[0].Texture);
@@ -86,8 +84,8 @@ namespace BrariTro.Tests
             }
             finally
             {
-                Sdl<Detach>("SDL_JoystickDetachVirtual")(xbox);
-                Sdl<Detach>("SDL_JoystickDetachVirtual")(pc);
+                Sdl<OnDevice>("SDL_JoystickDetachVirtual")(xbox);
+                Sdl<OnDevice>("SDL_JoystickDetachVirtual")(pc);
                 PumpEvents();
                 menu.Invoke(game, null);
             }

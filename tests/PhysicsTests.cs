@@ -160,6 +160,23 @@ namespace BrariTro.Tests
         [Fact]
         public void FighterStandsRunsDucksJumpsAndAPunchKnocksItsFoeBack()
         {
+            // one physics step (1/30 s) a frame
+            game.IsFixedTimeStep = false;
+            try
+            {
+                Play();
+            }
+            finally
+            {
+                game.IsFixedTimeStep = true;
+                MenuManager.Current.SetMenu(MenuManager.Current.StartMenu, true);
+                fixture.Step(2);
+            }
+        }
+
+        void Play()
+        {
+            game.ListMaps.SelectedIndex = 0;
             game.ListGameType.SelectedValue = "Frag limit";
             game.ListPlayerCount.SelectedValue = "2";
             for (int i = 0; i < 2; i++)
@@ -168,8 +185,6 @@ namespace BrariTro.Tests
                 game.ListCharacterModels[i].SelectedIndex = i;
                 game.AIStatuses[i].IsChecked = false;
             }
-            // one physics step (1/30 s) a frame
-            game.IsFixedTimeStep = false;
             GameStateManager before = game.GameManager;
             game.StartGame();
             for (int i = 0; i < 3000 && (game.GameManager == before || game.IsMouseVisible); i++)
@@ -230,10 +245,6 @@ namespace BrariTro.Tests
             Assert.False(a.CharPhysx.RFist.Sensor.Enabled);
             fixture.Step(30);
             Assert.True(b.Position.X - a.Position.X > 0.7f);
-
-            MenuManager.Current.SetMenu(MenuManager.Current.StartMenu, true);
-            game.IsFixedTimeStep = true;
-            fixture.Step(2);
         }
     }
 }
