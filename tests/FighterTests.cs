@@ -61,6 +61,7 @@ namespace BrariTro.Tests
             {
                 fixture.Step(1);
             }
+            Assert.False(game.GameManager == before || game.IsMouseVisible, "the level did not start");
             for (int i = 0; i < 300 && game.GameManager.Statistics.Any(s => s.Dead); i++)
             {
                 fixture.Step(1);
@@ -77,6 +78,7 @@ namespace BrariTro.Tests
 
         void BackToMenus()
         {
+            game.LeaveGame();
             MenuManager.Current.SetMenu(MenuManager.Current.StartMenu, true);
             fixture.Step(2);
         }

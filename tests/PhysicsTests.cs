@@ -169,6 +169,7 @@ namespace BrariTro.Tests
             finally
             {
                 game.IsFixedTimeStep = true;
+                game.LeaveGame();
                 MenuManager.Current.SetMenu(MenuManager.Current.StartMenu, true);
                 fixture.Step(2);
             }
