@@ -47,21 +47,7 @@ namespace BrariTro.Tests
         /// </summary>
         PlayableCharacter[] Start(out TestPlayer[] players)
         {
-            GameStateManager before = game.GameManager;
-            game.ListGameType.SelectedValue = "Frag limit";
-            game.ListPlayerCount.SelectedValue = "2";
-            for (int i = 0; i < 2; i++)
-            {
-                game.PlayerNames[i].Text = "Fighter " + i;
-                game.ListCharacterModels[i].SelectedIndex = i;
-                game.AIStatuses[i].IsChecked = false;
-            }
-            game.StartGame();
-            for (int i = 0; i < 3000 && (game.GameManager == before || game.IsMouseVisible); i++)
-            {
-                fixture.Step(1);
-            }
-            Assert.False(game.GameManager == before || game.IsMouseVisible, "the level did not start");
+            fixture.StartMatch("Frag limit");
             for (int i = 0; i < 300 && game.GameManager.Statistics.Any(s => s.Dead); i++)
             {
                 fixture.Step(1);
@@ -74,13 +60,6 @@ namespace BrariTro.Tests
                 fighters[i].Actions = new ActionsController(fighters[i], players[i]);
             }
             return fighters;
-        }
-
-        void BackToMenus()
-        {
-            game.LeaveGame();
-            MenuManager.Current.SetMenu(MenuManager.Current.StartMenu, true);
-            fixture.Step(2);
         }
 
         [Fact]
@@ -127,7 +106,7 @@ namespace BrariTro.Tests
             }
             finally
             {
-                BackToMenus();
+                fixture.BackToMenus();
             }
         }
 
@@ -194,7 +173,7 @@ namespace BrariTro.Tests
             }
             finally
             {
-                BackToMenus();
+                fixture.BackToMenus();
             }
         }
 

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Threading;
 using BrariTro.Episode1;
+using BrariTro.Episode1.Components;
 using BrariTro.TextureMenu;
 using Xunit;
 
@@ -62,6 +63,46 @@ namespace BrariTro.Tests
                     Thread.Sleep(1);
                 }
             }
+        }
+
+        /// <summary>
+        /// Starts a local match of two keyboard fighters, "Fighter 0" and "Fighter 1", on the first map with the
+        /// lowest limits, as Choose player's Start does, and waits for the level.
+        /// </summary>
+        public GameStateManager StartMatch(string gameType)
+        {
+            GameStateManager before = Game.GameManager;
+            Game.ListMaps.SelectedIndex = 0;
+            Game.ListGameType.SelectedValue = gameType;
+            Game.ListKillsCount.SelectedIndex = 0;
+            Game.ListLivesCount.SelectedIndex = 0;
+            Game.ListPlayerCount.SelectedValue = "2";
+            for (int i = 0; i < 2; i++)
+            {
+                Game.PlayerNames[i].Text = "Fighter " + i;
+                Game.ListCharacterModels[i].SelectedIndex = i;
+                Game.AIStatuses[i].IsChecked = false;
+            }
+            Game.StartGame();
+            for (int i = 0; i < 3000 && (Game.GameManager == before || Game.IsMouseVisible); i++)
+            {
+                Step(1);
+            }
+            Assert.False(Game.GameManager == before || Game.IsMouseVisible, "the level did not start");
+            return Game.GameManager;
+        }
+
+        /// <summary>
+        /// Leaves the match, if one runs or is paused, and goes back to the main menu.
+        /// </summary>
+        public void BackToMenus()
+        {
+            if (Game.Components.Contains(Game.GameManager))
+            {
+                Game.LeaveGame();
+            }
+            MenuManager.Current.SetMenu(MenuManager.Current.StartMenu, true);
+            Step(2);
         }
 
         public void Dispose()

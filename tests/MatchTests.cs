@@ -26,35 +26,6 @@ namespace BrariTro.Tests
             game = fixture.Game;
         }
 
-        /// <summary>
-        /// Starts a local match of two keyboard players, as Choose player's Start does, and waits for the level.
-        /// </summary>
-        GameStateManager Start(string gameType)
-        {
-            if (game.GameManager != null && !game.IsMouseVisible)
-            {
-                game.LeaveGame();
-            }
-            GameStateManager before = game.GameManager;
-            game.ListGameType.SelectedValue = gameType;
-            game.ListKillsCount.SelectedIndex = 0;
-            game.ListLivesCount.SelectedIndex = 0;
-            game.ListPlayerCount.SelectedValue = "2";
-            for (int i = 0; i < 2; i++)
-            {
-                game.PlayerNames[i].Text = "Fighter " + i;
-                game.ListCharacterModels[i].SelectedIndex = i;
-                game.AIStatuses[i].IsChecked = false;
-            }
-            game.StartGame();
-            for (int i = 0; i < 3000 && (game.GameManager == before || game.IsMouseVisible); i++)
-            {
-                fixture.Step(1);
-            }
-            Assert.False(game.IsMouseVisible, "the level did not start");
-            return game.GameManager;
-        }
-
         void StepUntilOver(GameStateManager match)
         {
             for (int i = 0; i < 300 && !match.GameOver; i++)
@@ -65,12 +36,6 @@ namespace BrariTro.Tests
             Assert.Equal("EndGame", MenuManager.Current.ActualMenu);
         }
 
-        void BackToMenus()
-        {
-            MenuManager.Current.SetMenu(MenuManager.Current.StartMenu, true);
-            fixture.Step(2);
-        }
-
         bool[] Cups()
         {
             return game.EndGameMenu.IconsImages.Take(2).Select(c => c.Visible).ToArray();
@@ -79,7 +44,7 @@ namespace BrariTro.Tests
         [Fact]
         public void FragLimitEndsAtTheLimitAndTheWinnerShares()
         {
-            GameStateManager match = Start("Frag limit");
+            GameStateManager match = fixture.StartMatch("Frag limit");
             Assert.Equal(int.Parse(game.ListKillsCount.SelectedValue), match.MaxKills);
             PlayerStats winner = match.Statistics[0], loser = match.Statistics[1];
             for (int i = 0; i < match.MaxKills - 1; i++)
@@ -97,13 +62,13 @@ namespace BrariTro.Tests
             Assert.True(MenuManager.Current.Displayables["buttonShare"].Visible);
             game.ShareAchievements();
             Assert.Equal(game.PlayerAchievementsStatus, StatusShare.Shared.Last());
-            BackToMenus();
+            fixture.BackToMenus();
         }
 
         [Fact]
         public void TimeLimitCountsDownToZeroAndTiesGoToFewerDeaths()
         {
-            GameStateManager match = Start("Time limit");
+            GameStateManager match = fixture.StartMatch("Time limit");
             int minutes = int.Parse(game.ListLevelTime.SelectedValue.Substring(0, 2));
             Assert.InRange(match.RemainingTime, TimeSpan.FromMinutes(minutes) - TimeSpan.FromSeconds(30), TimeSpan.FromMinutes(minutes));
             TimeSpan was = match.RemainingTime;
@@ -122,13 +87,13 @@ namespace BrariTro.Tests
             Assert.Equal(first.Kills, second.Kills);
             Assert.Equal(new[] { false, true }, Cups());
             Assert.StartsWith("Fighter 0's BrariTro Time limit", game.PlayerAchievementsStatus);
-            BackToMenus();
+            fixture.BackToMenus();
         }
 
         [Fact]
         public void LiveLimitEndsWithOneFighterLeft()
         {
-            GameStateManager match = Start("Live limit");
+            GameStateManager match = fixture.StartMatch("Live limit");
             PlayerStats winner = match.Statistics[0], loser = match.Statistics[1];
             int lives = int.Parse(game.ListLivesCount.SelectedValue);
             Assert.Equal(lives, loser.Lives);
@@ -145,13 +110,13 @@ namespace BrariTro.Tests
             Assert.True(loser.Eliminated);
             Assert.Equal(2, loser.Position);
             Assert.Equal(new[] { true, false }, Cups());
-            BackToMenus();
+            fixture.BackToMenus();
         }
 
         [Fact]
         public void FirstFallIsFirstBloodAndStreaksInterruptTheMusicThenItGoesOn()
         {
-            GameStateManager match = Start("Time limit");
+            GameStateManager match = fixture.StartMatch("Time limit");
             fixture.Step(2);
             Assert.False(match.FirstBlood);
             Assert.Equal(MediaState.Playing, MediaPlayer.State);
@@ -193,7 +158,7 @@ namespace BrariTro.Tests
             fixture.Step(1);
             Assert.Equal("EndGame", MenuManager.Current.ActualMenu);
             Assert.False(MenuManager.Current.Displayables["buttonShare"].Visible);
-            BackToMenus();
+            fixture.BackToMenus();
         }
     }
 }

@@ -169,29 +169,13 @@ namespace BrariTro.Tests
             finally
             {
                 game.IsFixedTimeStep = true;
-                game.LeaveGame();
-                MenuManager.Current.SetMenu(MenuManager.Current.StartMenu, true);
-                fixture.Step(2);
+                fixture.BackToMenus();
             }
         }
 
         void Play()
         {
-            game.ListMaps.SelectedIndex = 0;
-            game.ListGameType.SelectedValue = "Frag limit";
-            game.ListPlayerCount.SelectedValue = "2";
-            for (int i = 0; i < 2; i++)
-            {
-                game.PlayerNames[i].Text = "Fighter " + i;
-                game.ListCharacterModels[i].SelectedIndex = i;
-                game.AIStatuses[i].IsChecked = false;
-            }
-            GameStateManager before = game.GameManager;
-            game.StartGame();
-            for (int i = 0; i < 3000 && (game.GameManager == before || game.IsMouseVisible); i++)
-            {
-                fixture.Step(1);
-            }
+            fixture.StartMatch("Frag limit");
             fixture.Step(90);
             PlayableCharacter a = game.GameManager.Statistics[0].Character, b = game.GameManager.Statistics[1].Character;
 
