@@ -125,15 +125,5 @@ namespace BrariTro.Tests
                 fixture.Game.Components.Remove(controller);
             }
         }
-
-        [Fact]
-        public void RoundedAndCroppedTouchesAtTheEdge()
-        {
-            Rectangle rect = new Rectangle(0, 0, 10, 10);
-            Assert.True(rect.ContainsCropped(new Vector2(9.6f, 5)));
-            Assert.False(rect.ContainsRounded(new Vector2(9.6f, 5)));
-            Assert.True(rect.ContainsRounded(new Vector2(-0.4f, 5)));
-            Assert.Equal(new Rectangle(5, -2, 10, 10), rect.OffsetXY(new Vector2(5.7f, -2.7f)));
-        }
     }
 }

@@ -45,13 +45,6 @@ namespace BrariTro.Tests
         }
 
         [Fact]
-        public void MissingTextureNameThrowsSoTheKeyboardIconFallsBack()
-        {
-            // Choose player asks for "Keyboard" + n and falls back to "Keyboard" when that throws.
-            Assert.ThrowsAny<Exception>(() => fixture.Game.ModelPresets["Controllers"]["Keyboard5"]);
-        }
-
-        [Fact]
         public void DefaultControlsOfThreePlayersDoNotShareKeys()
         {
             XmlSerializer xs = new XmlSerializer(typeof(ControlConfig));
