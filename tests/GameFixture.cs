@@ -1,11 +1,13 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
 using System.Threading;
 using BrariTro.Episode1;
 using BrariTro.Episode1.Components;
 using BrariTro.TextureMenu;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 namespace BrariTro.Tests
@@ -67,9 +69,10 @@ namespace BrariTro.Tests
 
         /// <summary>
         /// Starts a local match of two keyboard fighters, "Fighter 0" and "Fighter 1", on the first map with the
-        /// lowest limits, as Choose player's Start does, and waits for the level.
+        /// lowest limits, as Choose player's Start does, and waits for the level; with computer, "Fighter 1"'s
+        /// computer box is ticked.
         /// </summary>
-        public GameStateManager StartMatch(string gameType)
+        public GameStateManager StartMatch(string gameType, bool computer = false)
         {
             GameStateManager before = Game.GameManager;
             Game.ListMaps.SelectedIndex = 0;
@@ -81,7 +84,7 @@ namespace BrariTro.Tests
             {
                 Game.PlayerNames[i].Text = "Fighter " + i;
                 Game.ListCharacterModels[i].SelectedIndex = i;
-                Game.AIStatuses[i].IsChecked = false;
+                Game.AIStatuses[i].IsChecked = computer && i == 1;
             }
             Game.StartGame();
             for (int i = 0; i < 3000 && (Game.GameManager == before || Game.IsMouseVisible); i++)
@@ -90,6 +93,22 @@ namespace BrariTro.Tests
             }
             Assert.False(Game.GameManager == before || Game.IsMouseVisible, "the level did not start");
             return Game.GameManager;
+        }
+
+        /// <summary>
+        /// Presses keys one after another, each held for a frame (DesktopGL keeps the keys held down in a list;
+        /// no real keyboard reaches Xvfb here).
+        /// </summary>
+        public void Press(params Keys[] keys)
+        {
+            List<Keys> held = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            foreach (Keys key in keys)
+            {
+                held.Add(key);
+                Step(1);
+                held.Remove(key);
+                Step(1);
+            }
         }
 
         /// <summary>

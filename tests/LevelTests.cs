@@ -175,5 +175,32 @@ namespace BrariTro.Tests
             Assert.All(shownFor, t => Assert.Equal(3, t, 3));
             Assert.All(shownAt, t => Assert.True(t > 0));
         }
+
+        [Fact]
+        public void ComputerPlayerWalksTheWaypointsAndPunchesWhoIsNear()
+        {
+            fixture.StartMatch("Frag limit", true);
+            try
+            {
+                Assert.IsType<AIPlayer>(fixture.Game.players["Fighter 1"]);
+                PlayableCharacter computer = fixture.Game.characters["Fighter 1"];
+                PlayableCharacter foe = fixture.Game.characters["Fighter 0"];
+                int punches = 0;
+                foe.GotPunch += (self, by) => punches += by == computer ? 1 : 0;
+                Vector2 start = computer.Position;
+                float walked = 0;
+                for (int i = 0; i < 1800 && punches == 0; i++)
+                {
+                    fixture.Step(1);
+                    walked = Math.Max(walked, Vector2.Distance(start, computer.Position));
+                }
+                Assert.True(walked > 0.5f, "the computer player stood still");
+                Assert.True(punches > 0, "the computer player never punched its foe");
+            }
+            finally
+            {
+                fixture.BackToMenus();
+            }
+        }
     }
 }

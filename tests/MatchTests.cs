@@ -1,10 +1,13 @@
 using System;
+using System.IO;
 using System.Linq;
 using BrariTro.Episode1;
 using BrariTro.Episode1.Components;
 using BrariTro.TextureMenu;
 using ExternalClasses.Sounds;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using SocialNetwork;
 using Xunit;
@@ -158,6 +161,36 @@ namespace BrariTro.Tests
             fixture.Step(1);
             Assert.Equal("EndGame", MenuManager.Current.ActualMenu);
             Assert.False(MenuManager.Current.Displayables["buttonShare"].Visible);
+            fixture.BackToMenus();
+        }
+
+        [Fact]
+        public void EscapePausesTheMatchSwitchToLevelResumesAndF4WritesThePicture()
+        {
+            GameStateManager match = fixture.StartMatch("Time limit");
+            fixture.Press(Keys.Escape);
+            Assert.Equal("GamePaused", MenuManager.Current.ActualMenu);
+            TimeSpan paused = match.RemainingTime;
+            fixture.Step(10);
+            Assert.Equal(paused, match.RemainingTime);
+
+            game.SwitchToLevel();
+            fixture.Step(3);
+            Assert.True(match.RemainingTime < paused);
+
+            string[] before = Directory.GetFiles(".", "screenshot_*.png");
+            fixture.Press(Keys.F4);
+            string shot = Assert.Single(Directory.GetFiles(".", "screenshot_*.png").Except(before));
+            using (Texture2D picture = Texture2D.FromFile(game.GraphicsDevice, shot))
+            {
+                Color[] pixels = new Color[picture.Width * picture.Height];
+                picture.GetData(pixels);
+                Assert.True(pixels.Distinct().Count() > 2, "the screenshot is blank");
+            }
+            File.Delete(shot);
+
+            game.LeaveGame();
+            Assert.Equal("EndGame", MenuManager.Current.ActualMenu);
             fixture.BackToMenus();
         }
     }

@@ -22,23 +22,10 @@ namespace BrariTro.Tests
         {
             this.fixture = fixture;
             menus = MenuManager.Current;
-            Press(Keys.Escape); // a match left running by another test pauses: the menus take the keys again
+            fixture.Press(Keys.Escape); // a match left running by another test pauses: the menus take the keys again
             menus.HidePopup();
             menus.SetMenu("MainMenu");
             menus["MainMenu"].SelectedItem = 0;
-        }
-
-        // DesktopGL keeps the keys held down in this list; no real keyboard reaches Xvfb here
-        void Press(params Keys[] keys)
-        {
-            List<Keys> held = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-            foreach (Keys key in keys)
-            {
-                held.Add(key);
-                fixture.Step(1);
-                held.Remove(key);
-                fixture.Step(1);
-            }
         }
 
         void Type(string text)
@@ -59,18 +46,18 @@ namespace BrariTro.Tests
         [Fact]
         public void NewGameOpensFromTheMainMenuAndBackForgetsWhatWasNotApplied()
         {
-            Press(Keys.Enter);
+            fixture.Press(Keys.Enter);
 
             Assert.Equal("NewGame", menus.ActualMenu);
             Assert.True(menus.Displayables["listKillsCount"].Visible);
             Assert.False(menus.Displayables["listLevelTime"].Visible);
 
             Select("NewGame", "listGameType");
-            Press(Keys.Right);
+            fixture.Press(Keys.Right);
             Assert.Equal("Time limit", fixture.Game.ListGameType.SelectedValue);
             Assert.True(menus.Displayables["listLevelTime"].Visible);
 
-            Press(Keys.Escape);
+            fixture.Press(Keys.Escape);
 
             Assert.Equal("MainMenu", menus.ActualMenu);
             Assert.Equal("Frag limit", fixture.Game.ListGameType.SelectedValue);
@@ -81,19 +68,19 @@ namespace BrariTro.Tests
         {
             menus.NextMenu("NewGame");
             Select("NewGame", "listPlayerCount");
-            Press(Keys.Right);
+            fixture.Press(Keys.Right);
             Select("NewGame", "menuItemCreateGame");
 
-            Press(Keys.Enter);
+            fixture.Press(Keys.Enter);
 
             Assert.Equal("ChoosePlayer", menus.ActualMenu);
             Assert.Equal(3, fixture.Game.PlayerCount);
             Assert.True(fixture.Game.PlayerNames[2].Visible);
             Assert.False(fixture.Game.PlayerNames[3].Visible);
 
-            Press(Keys.Escape);
+            fixture.Press(Keys.Escape);
             Assert.Equal("NewGame", menus.ActualMenu);
-            Press(Keys.Escape);
+            fixture.Press(Keys.Escape);
             Assert.Equal(3, fixture.Game.PlayerCount);
             fixture.Game.ListPlayerCount.SelectedValue = "2";
             fixture.Game.ListPlayerCount.SettingsApplied();
@@ -107,18 +94,18 @@ namespace BrariTro.Tests
             menus.NextMenu("ChoosePlayer");
             string name = fixture.Game.PlayerNames[0].Text, second = fixture.Game.PlayerNames[1].Text;
             Select("ChoosePlayer", "textBoxPlayer1");
-            Press(Keys.Back);
+            fixture.Press(Keys.Back);
             Type(name.Substring(name.Length - 1));
             Assert.Equal(name, fixture.Game.PlayerNames[0].Text);
             fixture.Game.PlayerNames[1].Text = name;
             Select("ChoosePlayer", "startNewGame");
 
-            Press(Keys.Enter);
+            fixture.Press(Keys.Enter);
 
             Assert.True(warned);
-            Press(Keys.Escape);
+            fixture.Press(Keys.Escape);
             Assert.Equal("ChoosePlayer", menus.ActualMenu);
-            Press(Keys.Escape);
+            fixture.Press(Keys.Escape);
             Assert.Equal("MainMenu", menus.ActualMenu);
             fixture.Game.PlayerNames[1].Text = second;
         }
@@ -129,11 +116,11 @@ namespace BrariTro.Tests
             menus.NextMenu("Network");
 
             menus.ShowModalMessageBox("Please wait", false);
-            Press(Keys.Escape, Keys.Escape);
+            fixture.Press(Keys.Escape, Keys.Escape);
             Assert.Equal("Network", menus.ActualMenu);
 
             menus.HidePopup();
-            Press(Keys.Escape);
+            fixture.Press(Keys.Escape);
             Assert.Equal("MainMenu", menus.ActualMenu);
         }
 
@@ -144,10 +131,10 @@ namespace BrariTro.Tests
             Select("Options", "checkBoxMusicPlayer");
             bool music = BrariTroSettings.Current.StartBackgroundMusic;
 
-            Press(Keys.Enter);
+            fixture.Press(Keys.Enter);
 
             Assert.Equal(!music, BrariTroSettings.Current.StartBackgroundMusic);
-            Press(Keys.Enter);
+            fixture.Press(Keys.Enter);
             Assert.Equal(music, BrariTroSettings.Current.StartBackgroundMusic);
         }
     }
