@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Reflection;
+using BrariTro.Episode1;
 using BrariTro.Episode1.Configuration;
 using BrariTro.TextureMenu;
 using Microsoft.Xna.Framework;
@@ -125,9 +126,19 @@ namespace BrariTro.Tests
         }
 
         [Fact]
-        public void TickingMusicInOptionsReachesTheSettings()
+        public void TickingMusicAndDynamicCameraInOptionsBeforeAnyLevelReachesTheSettings()
         {
             menus.NextMenu("Options");
+            PropertyInfo actualLevel = typeof(GameBrariTro).GetProperty("ActualLevel");
+            object played = actualLevel.GetValue(fixture.Game);
+            actualLevel.SetValue(fixture.Game, null); // no level yet, as after the start
+            Select("Options", "checkBoxCamera");
+            bool camera = fixture.Game.DynamicCamera;
+
+            fixture.Press(Keys.Enter, Keys.Enter);
+
+            Assert.Equal(camera, fixture.Game.DynamicCamera);
+            actualLevel.SetValue(fixture.Game, played);
             Select("Options", "checkBoxMusicPlayer");
             bool music = BrariTroSettings.Current.StartBackgroundMusic;
 

@@ -1108,7 +1108,7 @@ namespace BrariTro.Episode1
 
         private void ChboxCamera_CheckedChanged(Checkbox chBox)
         {
-            if (chBox.IsChecked)
+            if (chBox.IsChecked && ActualLevel != null)
             {
                 ActualLevel.Config.ViewConfig = new CameraAndPerspective();
                 ActualLevel.Config.ViewConfig.CameraConfig.Position.Z -=
