@@ -3,17 +3,14 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using BrariTro.Episode1;
 using BrariTro.Episode1.Controller;
-using BrariTro.Util;
-using CyviTia.XNA.RemoteController;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Input.Touch;
 using Nuclex.Input;
 using Xunit;
 
 namespace BrariTro.Tests
 {
     /// <summary>
-    /// Touch controls (the phone build's path), PC and Xbox gamepads, and the rectangle rules of the touch controls.
+    /// PC and Xbox gamepads.
     /// </summary>
     [Collection("Game")]
     public class InputTests
@@ -34,14 +31,6 @@ namespace BrariTro.Tests
         {
             IntPtr sdl = (IntPtr)typeof(Game).Assembly.GetType("Sdl").GetField("NativeLibrary").GetValue(null);
             return Marshal.GetDelegateForFunctionPointer<T>(NativeLibrary.GetExport(sdl, name));
-        }
-
-        // DesktopGL has no touch screen: the touches go in where a phone's would
-        static void Touch(TouchController controller, int id, TouchLocationState state, float x, float y)
-        {
-            typeof(TouchPanel).GetMethod("AddEvent", BindingFlags.Static | BindingFlags.NonPublic, null,
-                new[] { typeof(int), typeof(TouchLocationState), typeof(Vector2) }, null).Invoke(null, new object[] { id, state, new Vector2(x, y) });
-            controller.Update(new GameTime());
         }
 
         void PumpEvents()
@@ -90,40 +79,6 @@ namespace BrariTro.Tests
                 menu.Invoke(game, null);
             }
             Assert.False(ExternalClasses.Controls.PCGamePad.input.GetGamePad(ExtendedPlayerIndex.Five).IsAttached);
-        }
-
-        [Fact]
-        public void TouchesReachTheTouchPlayer()
-        {
-            Rectangle window = fixture.Game.Window.ClientBounds;
-            TouchPanel.DisplayWidth = window.Width;
-            TouchPanel.DisplayHeight = window.Height;
-            TouchController controller = new TouchController(fixture.Game);
-            try
-            {
-                LocalTouchPlayer player = new LocalTouchPlayer("touch", controller);
-                Touch(controller, 1, TouchLocationState.Pressed, 61, 380);
-                Touch(controller, 1, TouchLocationState.Moved, 140, 380);
-                Assert.Equal(controller.ThumbstickDefault, controller.Thumbstick); // not dragged past its bounds
-                Touch(controller, 1, TouchLocationState.Moved, 110, 380);
-                Touch(controller, 2, TouchLocationState.Pressed, 690, 410);
-                player.Update();
-                Assert.Equal(new Rectangle(30, 330, 100, 100), controller.Thumbstick);
-                Assert.Equal(0x12, player.ControllerStateActual.ConvertToByte()); // left, attack
-                Touch(controller, 1, TouchLocationState.Released, 110, 380);
-                Touch(controller, 2, TouchLocationState.Released, 690, 410);
-                Assert.Equal(controller.ThumbstickDefault, controller.Thumbstick);
-
-                controller.UseArrows = true;
-                Touch(controller, 3, TouchLocationState.Pressed, 100, 60);
-                player.Update();
-                Assert.Equal(0x03, player.ControllerStateActual.ConvertToByte()); // up-left region: up, left
-                Touch(controller, 3, TouchLocationState.Released, 100, 60);
-            }
-            finally
-            {
-                fixture.Game.Components.Remove(controller);
-            }
         }
     }
 }

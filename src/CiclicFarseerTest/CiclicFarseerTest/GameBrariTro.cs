@@ -914,7 +914,11 @@ namespace BrariTro.Episode1
                 APlayer player;
                 PlayableCharacter character;
 
+#if WINDOWS_PHONE
+                InitializeCharacterWP7(name, chPreset, i, touchController, out character, out player);
+#else
                 InitializeCharacterWin32(name, chPreset, i, remote, ref j, ref rg, out character, out player);
+#endif
 
                 characters.Add(name, character);
                 Components.Add(character);
@@ -923,6 +927,10 @@ namespace BrariTro.Episode1
 
                 character.Actions = new ActionsController(character, player);
             }
+#if WINDOWS_PHONE
+            Components.Add(touchController);
+            Components.Add(new TouchGamePadDisplay(this, Content, touchController));
+#endif
             InitializeGame_End(levelPath.ToString());
         }
 
@@ -1301,6 +1309,9 @@ namespace BrariTro.Episode1
                 Components.Add(scheduler.Workers[i]);
             }
             LoadSettings();
+#if WINDOWS_PHONE
+            touchController = new TouchController(this) { UseArrows = BrariTroSettings.Current.ArrowController };
+#endif
             ContentLoaded = true;
         }
 
