@@ -4,8 +4,10 @@ using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using BrariTro.Episode1.Controller;
 using BrariTro.Episode1.Controller.Net;
+using BrariTro.TextureMenu;
 using CyviTia.Phone.Net;
 using Xunit;
 
@@ -156,6 +158,54 @@ namespace BrariTro.Tests
             WaitFor(() => (log = ReadLog(store)) != null && log.Contains("answers"));
             Assert.Contains(a.MyID + ". Alpha: ", log);
             Assert.Contains("10 answers", log);
+        }
+
+        [Fact]
+        public void UploadedLogReachesTheLogReceiver()
+        {
+            string folder = Directory.CreateTempSubdirectory("logreceiver").FullName;
+            ProcessStartInfo info = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
+            foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "LogReceiver.dll"), "--group", Group, "--folder", folder })
+                info.ArgumentList.Add(arg);
+            using (Process receiver = Process.Start(info))
+            {
+                try
+                {
+                    Assert.Contains("joined", ReadLine(receiver));
+                    (MenuManager.Current.Displayables["listChooseGroup"] as InlineStringList).SelectedIndex = GroupIndex;
+                    fixture.Game.FindRemoteGamepad();
+                    WaitFor(() => MenuManager.Current.Displayables["menuItemLeave"].Visible);
+
+                    IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication();
+                    if (store.FileExists(MulticastClient.PingLog))
+                        store.DeleteFile(MulticastClient.PingLog);
+                    fixture.Game.PingTest();
+                    string log = null;
+                    WaitFor(() => (log = ReadLog(store)) != null && log.Contains("answers"));
+                    fixture.Game.UploadLog();
+
+                    Assert.StartsWith("received", ReadLine(receiver));
+                    MemoryStream sent = new MemoryStream();
+                    using (Stream stream = store.OpenFile(MulticastClient.PingLog, FileMode.Open, FileAccess.Read))
+                        stream.CopyTo(sent);
+                    Assert.Equal(sent.ToArray(), File.ReadAllBytes(Directory.GetFiles(folder).Single()));
+                }
+                finally
+                {
+                    fixture.Game.LeaveGroup();
+                    receiver.StandardInput.Close();
+                    if (!receiver.WaitForExit(5000))
+                        receiver.Kill();
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+
+        static string ReadLine(Process process)
+        {
+            Task<string> line = process.StandardOutput.ReadLineAsync();
+            Assert.True(line.Wait(TimeSpan.FromSeconds(10)), "no line from " + process.StartInfo.ArgumentList[0]);
+            return line.Result;
         }
 
         static string ReadLog(IsolatedStorageFile store)
