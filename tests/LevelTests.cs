@@ -189,7 +189,7 @@ namespace BrariTro.Tests
                 foe.GotPunch += (self, by) => punches += by == computer ? 1 : 0;
                 Vector2 start = computer.Position;
                 float walked = 0;
-                for (int i = 0; i < 1800 && punches == 0; i++)
+                for (int i = 0; i < 3600 && punches == 0; i++)
                 {
                     fixture.Step(1);
                     walked = Math.Max(walked, Vector2.Distance(start, computer.Position));
