@@ -1,7 +1,8 @@
 // Stand-in for the phone's host (XNA on Windows Phone, a device that cannot be had here): it starts the phone build
 // of the game (src/ compiled with WINDOWS_PHONE, see PhoneHost.csproj) on the desktop, at the phone's 800x480, and
 // lends it a touch screen: the left mouse button held down is the finger (TouchPanel.EnableMouseTouchPoint).
-//   cd stubs/PhoneHost && dotnet run
+//   dotnet build stubs/PhoneHost/PhoneHost.csproj && cd stubs/PhoneHost/bin/Debug/net10.0 && dotnet PhoneHost.dll
+// (from its output folder: the level files are read from the working folder).
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
