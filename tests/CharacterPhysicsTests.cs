@@ -94,6 +94,15 @@ namespace BrariTro.Tests
             Assert.False(a.CharPhysx.RFist.Sensor.Enabled);
             fixture.Step(30);
             Assert.True(b.Position.X - a.Position.X > 0.7f);
+
+            // at another scale, spheres and wheel collide and are drawn at their scaled radius and offset
+            a.CharPhysx.Scale = 2;
+            var head = new Episode1.Components.Physics.BoundingSphere(a, new Vector2(0f, 0.28f), 0.1f, 1.0f, "head");
+            var wheel = new Episode1.Components.Physics.MotorSphere(a, new Vector2(0f, -0.3f), 0.19f, 1.0f);
+            Assert.Equal(0.2f, head.Fix.Shape.Radius, 4);
+            Assert.Equal(0.38f, wheel.Fix.Shape.Radius, 4);
+            Assert.Equal(0.56f, head.World.Translation.Y, 4);
+            Assert.Equal(-0.6f, wheel.World.Translation.Y, 4);
         }
     }
 }

@@ -70,6 +70,12 @@ namespace BrariTro.Tests
                 xboxPlayer.Update();
                 Assert.Equal(0x13, pcPlayer.ControllerStateActual.ConvertToByte()); // up, left, attack
                 Assert.Equal(0x20, xboxPlayer.ControllerStateActual.ConvertToByte()); // block
+
+                Sdl<SetValue>("SDL_JoystickSetVirtualButton")(Sdl<OnDevice>("SDL_JoystickOpen")(xbox), 1, 0);
+                Sdl<SetValue>("SDL_JoystickSetVirtualAxis")(Sdl<OnDevice>("SDL_JoystickOpen")(xbox), 5, 32767); // right trigger
+                PumpEvents();
+                xboxPlayer.Update();
+                Assert.Equal(0x20, xboxPlayer.ControllerStateActual.ConvertToByte());
             }
             finally
             {

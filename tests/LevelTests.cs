@@ -131,6 +131,14 @@ namespace BrariTro.Tests
         }
 
         [Fact]
+        public void PseudoRandomInARangeStaysBetweenMinAndMax()
+        {
+            PseudoRandom random = new PseudoRandom();
+            int[] values = Enumerable.Range(0, 200).Select(i => random.GetInt32(3, 5)).ToArray();
+            Assert.Equal(new[] { 3, 4, 5 }, values.Distinct().OrderBy(v => v));
+        }
+
+        [Fact]
         public void PowerUpsShowAfterTheirWaitAtMostMaxOnScreenForShowTime()
         {
             PowerUpConfig config = PowerUpConfig.Default(Vector3.Zero);

@@ -117,6 +117,19 @@ namespace BrariTro.Tests
         }
 
         [Fact]
+        public void LiveLimitEndsWhenTheLastTwoFallInOneUpdate()
+        {
+            GameStateManager match = fixture.StartMatch("Live limit");
+            for (int i = 0; i < int.Parse(game.ListLivesCount.SelectedValue); i++)
+            {
+                match.Kill(match.Statistics[0], null);
+                match.Kill(match.Statistics[1], null);
+            }
+            StepUntilOver(match);
+            fixture.BackToMenus();
+        }
+
+        [Fact]
         public void FirstFallIsFirstBloodAndStreaksInterruptTheMusicThenItGoesOn()
         {
             GameStateManager match = fixture.StartMatch("Time limit");

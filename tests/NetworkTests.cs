@@ -105,8 +105,6 @@ namespace BrariTro.Tests
             bool masterReady = false, slaveReady = false;
             master.CreateGameSessionSuccess += (s, success) => created = success;
             slave.GameInfoDownloadSuccess += (s, success) => downloaded = success;
-            master.ReadinessChanged += m => { };
-            slave.ReadinessChanged += m => { };
             master.GameSessionReady += s => masterReady = true;
             slave.GameSessionReady += s => slaveReady = true;
 

@@ -58,6 +58,15 @@ namespace BrariTro.Tests
 
             Assert.All(configs, c => Assert.Equal(7, c.Count));
             Assert.False(configs[0].Intersects(configs[1]) || configs[0].Intersects(configs[2]) || configs[1].Intersects(configs[2]));
+
+            // saved over a longer file of the same name, a configuration comes back whole, with its player name
+            configs[0].PlayerName = "Fighter 1";
+            configs[0].Save("Controls test");
+            configs[1].PlayerName = "Fighter 2";
+            configs[1].Save("Controls test");
+            ControlConfig saved = ControlConfig.Load("Controls test");
+            Assert.Equal(configs[1], saved);
+            Assert.Equal("Fighter 2", saved.PlayerName);
         }
     }
 }

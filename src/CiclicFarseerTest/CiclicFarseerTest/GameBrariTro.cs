@@ -330,13 +330,16 @@ namespace BrariTro.Episode1
 
         private void RecreatePresenceList(bool status)
         {
-            ListViewGroup.Options.Clear();
-            if (status)
+            lock (ListViewGroup)
             {
-                GroupMember[] groups = client.Presence.ToArray();
-                foreach (GroupMember item in groups)
+                ListViewGroup.Options.Clear();
+                if (status)
                 {
-                    AddToPresenceList(item);
+                    GroupMember[] groups = client.Presence.ToArray();
+                    foreach (GroupMember item in groups)
+                    {
+                        AddToPresenceList(item);
+                    }
                 }
             }
         }
@@ -1485,7 +1488,9 @@ namespace BrariTro.Episode1
 
             updateCallback(gameTime);
 
-            base.Update(gameTime);
+            // while a level loads on a pool thread, its components are not updated
+            if (updateCallback != UpdateLodingLevel)
+                base.Update(gameTime);
 
             scheduler.Workers[scheduler.Workers.Length-1].Update(gameTime);
         }

@@ -222,9 +222,12 @@ namespace BrariTro.Episode1.Controller
             {
                 // reset moving because during stunning it is not reset
                 if (Status.Movement == MovementStatus.Normal ||
-                    Status.Movement == MovementStatus.Fast)
+                    Status.Movement == MovementStatus.Fast ||
+                    Status.Movement == MovementStatus.Slow)
                 {
                     AnimationPlayer.StopTake("Run");
+                    AnimationPlayer.StopTake("Walk");
+                    Status.Moving = false;
                 }
                 Status.Movement = MovementStatus.Still;
 

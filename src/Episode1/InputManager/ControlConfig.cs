@@ -5,10 +5,13 @@ using Microsoft.Xna.Framework.Input;
 using System.IO.IsolatedStorage;
 using System.Xml.Serialization;
 using System.IO;
+using System.Xml;
+using System.Xml.Schema;
 
 namespace BrariTro.Episode1.Controller
 {
-    public class ControlConfig : List<Keys>
+    [XmlRoot("ArrayOfKeys")]
+    public class ControlConfig : List<Keys>, IXmlSerializable
     {
         /// <summary>
         /// gets or sets the key set for up, left, down, right, attack, defence, reset
@@ -172,7 +175,7 @@ namespace BrariTro.Episode1.Controller
             XmlSerializer sr = new XmlSerializer(this.GetType());
             using (IsolatedStorageFile file = IsolatedStorageFile.GetUserStoreForDomain())
             {
-                using (IsolatedStorageFileStream stream = file.OpenFile(Filename(username), FileMode.OpenOrCreate,
+                using (IsolatedStorageFileStream stream = file.OpenFile(Filename(username), FileMode.Create,
                 FileAccess.Write))
                 {
                     sr.Serialize(stream, this);
@@ -191,6 +194,42 @@ namespace BrariTro.Episode1.Controller
                 {
                     return sr.Deserialize(stream) as ControlConfig;
                 }
+            }
+        }
+
+        XmlSchema IXmlSerializable.GetSchema()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Reads the keys and the player name (a list alone would keep only its keys)
+        /// </summary>
+        void IXmlSerializable.ReadXml(XmlReader reader)
+        {
+            PlayerName = reader.GetAttribute("PlayerName");
+            if (reader.IsEmptyElement)
+            {
+                reader.Read();
+                return;
+            }
+            reader.ReadStartElement();
+            while (reader.IsStartElement("Keys"))
+            {
+                Add((Keys)Enum.Parse(typeof(Keys), reader.ReadElementContentAsString()));
+            }
+            reader.ReadEndElement();
+        }
+
+        void IXmlSerializable.WriteXml(XmlWriter writer)
+        {
+            if (PlayerName != null)
+            {
+                writer.WriteAttributeString("PlayerName", PlayerName);
+            }
+            foreach (Keys key in this)
+            {
+                writer.WriteElementString("Keys", key.ToString());
             }
         }
     }

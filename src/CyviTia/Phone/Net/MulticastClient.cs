@@ -428,7 +428,11 @@ namespace CyviTia.Phone.Net
                 return;
 
             double ms = (clock.ElapsedTicks - BitConverter.ToInt64(packet.Data, RawPacket.HeaderLength + 5)) * 1000.0 / Stopwatch.Frequency;
-            GroupMember member = Presence.FirstOrDefault(m => m.ID == packet.SenderID);
+            GroupMember member;
+            lock (SyncRoot)
+            {
+                member = Presence.FirstOrDefault(m => m.ID == packet.SenderID);
+            }
             lock (answers)
             {
                 answers.Add(string.Format("{0} {1}. {2}: {3:0.000} ms", packet.GetInt32(RawPacket.HeaderLength + 1), packet.SenderID, member != null ? member.Name : "?", ms));

@@ -47,7 +47,7 @@ namespace BrariTro.Episode1.Controller
             SetState(AttackLeft, 4);
 
             bool AttackRight = ActualState.IsButtonDown(Buttons.B) ||
-                          ActualState.IsButtonDown(Buttons.LeftTrigger);
+                          ActualState.IsButtonDown(Buttons.RightTrigger);
 
             SetState(AttackRight, 5);
         }

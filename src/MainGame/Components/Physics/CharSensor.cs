@@ -81,7 +81,7 @@ namespace BrariTro.Episode1.Components.Physics
                         hitted.Actions.Status.ResetStunnedTime();
                         hitted.LastContactWith = Character;
                         f2.Body.ApplyLinearImpulse(new Vector2(Character.Direction * -0.2f, 0.15f)
-                            , contact.Manifold.Points[0].LocalPoint);
+                            , Sensor.Position);
                         hitted.contacts.Clear();
                         hitted.CharPhysx.RFist.Sensor.Enabled = false;
                         hitted.CharPhysx.LFist.Sensor.Enabled = false;
@@ -98,7 +98,7 @@ namespace BrariTro.Episode1.Components.Physics
                     else
                     {
                         f2.Body.ApplyLinearImpulse(new Vector2(Character.Direction * -0.1f, 0.15f),
-                        contact.Manifold.Points[0].LocalPoint);
+                        Sensor.Position);
 
                     }
 
@@ -117,12 +117,12 @@ namespace BrariTro.Episode1.Components.Physics
                     if (Character.Actions.Status.PowerUpEffect == PowerUpType.SuperPunch)
                     {
                         f2.Body.ApplyLinearImpulse(new Vector2(Character.Direction * -0.3f, 0.3f)
-                            , contact.Manifold.Points[0].LocalPoint);
+                            , Sensor.Position);
                     }
                     else
                     {
                         f2.Body.ApplyLinearImpulse(new Vector2(Character.Direction * -0.2f, 0.3f)
-                            , contact.Manifold.Points[0].LocalPoint);
+                            , Sensor.Position);
                     }
 
                     hitted.contacts.Clear();

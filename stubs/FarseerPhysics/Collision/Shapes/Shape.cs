@@ -15,7 +15,7 @@ namespace FarseerPhysics.Collision.Shapes
     public abstract class Shape
     {
         public ShapeType ShapeType { get; protected set; }
-        internal float Radius;
+        public float Radius;
     }
 
     /// <summary>

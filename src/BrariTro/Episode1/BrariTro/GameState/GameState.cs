@@ -384,7 +384,7 @@ namespace BrariTro.Episode1.Components
                 killedBy.Statistics.Kills++;
                 killedBy.Statistics.KillStreak++;
                 
-                stats.FirePropertyChanged("Kills;Streak");
+                killedBy.Statistics.FirePropertyChanged("Kills;Streak");
 
                 CheckKillStreak(killedBy.Statistics);
             }
@@ -532,7 +532,7 @@ namespace BrariTro.Episode1.Components
                     for (int i = 0; i < Statistics.Count; i++)
                         if (Statistics[i].Eliminated)
                             c--;
-                    if (c == 1)
+                    if (c <= 1)
                     {
                         GameOver = true;
                         this.game.EndGame();

@@ -106,7 +106,7 @@ namespace BrariTro.Episode1.Controller.Net
             {
             }
 
-            WorkItemScheduler.Current.Schedule(new WorkItem1<bool>() { Callback = FireDownloadSuccess, Arg1 = true }, 0);
+            WorkItemScheduler.Current.Schedule(new WorkItem1<bool>() { Callback = FireDownloadSuccess, Arg1 = request == null }, 0);
         }
 
         void FireDownloadSuccess(bool success)
@@ -315,7 +315,8 @@ namespace BrariTro.Episode1.Controller.Net
             {
                 member.ReadyToPlay = pready;
 
-                ReadinessChanged(member);
+                if (ReadinessChanged != null)
+                    ReadinessChanged(member);
             }
 
             if (pready)

@@ -52,6 +52,8 @@ namespace BrariTro.Episode1.Levels
                 TextureIndex++;
                 if (TextureIndex >= Config.TexturePaths.Count)
                     TextureIndex = 0;
+                if (Textures.Count > 0)
+                    effect.Parameters["Texture"].SetValue(Textures[TextureIndex]);
             }
 			Game.GraphicsDevice.BlendState=BlendState.Opaque;
 			Game.GraphicsDevice.DepthStencilState = DepthStencilState.Default;

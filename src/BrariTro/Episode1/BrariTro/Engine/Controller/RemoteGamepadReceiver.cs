@@ -91,11 +91,13 @@ namespace BrariTro.Episode1.Controller
         public void Update()
         {
             // proceseaza toate elementele acumulate
+            spin.Lock();
             while (incomingStates.Count > 0)
             {
                 var qi = incomingStates.Dequeue();
                 UpdateSequence(qi.sequence, qi.state, qi.sender);
             }
+            spin.Unlock();
 
             // in cazul in care un juctor a disparut, actualizeaza starea lui in idle
             for (int i = 0; i < playersGamepad.Length; i++)

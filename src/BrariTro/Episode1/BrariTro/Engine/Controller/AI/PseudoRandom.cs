@@ -49,9 +49,9 @@ namespace BrariTro.Episode1.Controller.AI
         /// <returns>random 32-bit signed integer, between min and max</returns>
         public int GetInt32(int min, int max)
         {
-            int res = GetInt32()+min;
+            int res = GetInt32(max - min + 1) + min;
 
-            return res%(max+1);
+            return res;
         }
 
         /// <summary>

@@ -19,11 +19,11 @@ namespace BrariTro.Episode1.Components.Physics
             Character = Player;
             this.Offset = Offset * Player.CharPhysx.Scale;
             this.R = R * Player.CharPhysx.Scale;
-            Fix = FixtureFactory.AttachCircle(R, Density, Player.CharPhysx.Torso, this.Offset, data);
+            Fix = FixtureFactory.AttachCircle(this.R, Density, Player.CharPhysx.Torso, this.Offset, data);
             Fix.Friction = 0.1f;
             Fix.OnCollision += new OnCollisionEventHandler(BoundingSphereOnCollision);
             Fix.OnSeparation += new OnSeparationEventHandler(BoundingSphereOnSeparation);
-            World = Matrix.CreateScale(this.R * 2) * Matrix.CreateTranslation(Offset.X, Offset.Y, 0);
+            World = Matrix.CreateScale(this.R * 2) * Matrix.CreateTranslation(this.Offset.X, this.Offset.Y, 0);
         }
 
         public bool BoundingSphereOnCollision(Fixture f1, Fixture f2, Contact contact)

@@ -31,7 +31,7 @@ namespace BrariTro.Episode1.Components.Physics
             MotorWheel.Position = Character.CharPhysx.GetPosition() + this.Offset;
             MotorWheel.UserData = Character;
 
-            Fix = FixtureFactory.AttachCircle(R, Density, MotorWheel, Vector2.Zero);
+            Fix = FixtureFactory.AttachCircle(this.R, Density, MotorWheel, Vector2.Zero);
             Fix.Friction = 0.9f;
             Fix.OnCollision += new OnCollisionEventHandler(MotorSphereOnCollision);
             Fix.OnSeparation += new OnSeparationEventHandler(MotorSphereOnSeparation);
@@ -44,7 +44,7 @@ namespace BrariTro.Episode1.Components.Physics
             Motor.MotorSpeed = 0;
 
             this.Character.game.PhysicsWorld.AddJoint(Motor);
-            World = Matrix.CreateScale(this.R * 2) * Matrix.CreateTranslation(Offset.X, Offset.Y, 0);
+            World = Matrix.CreateScale(this.R * 2) * Matrix.CreateTranslation(this.Offset.X, this.Offset.Y, 0);
         }
 
         public bool MotorSphereOnCollision(Fixture f1, Fixture f2, Contact contact)
