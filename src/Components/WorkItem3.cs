@@ -19,7 +19,8 @@ namespace BrariTro.Episode1.Components
 
             if (Pool != null)
             {
-                Pool.Enqueue(this);
+                lock (Pool)
+                    Pool.Enqueue(this);
             }
         }
 

@@ -27,7 +27,6 @@ namespace BrariTro.Episode1.Controller.Net
         int queueCycles;
         int gameStateSequenceSend;
         GameStatePacket packetPowerup, packetRespawn, packetCharState, tempPacket, packetStats;
-        SpinLock spinlock;
 
         public MultiplayerController(GameBrariTro game, MulticastClient client, GameSession session)
             : base(game)
@@ -35,7 +34,6 @@ namespace BrariTro.Episode1.Controller.Net
             this.game = game;
             this.client = client;
             players = new Dictionary<byte, NetStats>();
-            spinlock = new SpinLock(100);
             killed = false;
             workItemPool = new Queue<WorkItem3<Vector2, float, int>>(128 * 2 * game.PlayerCount);
 
@@ -198,9 +196,9 @@ namespace BrariTro.Episode1.Controller.Net
                     case GameStatePacketType.CharacterStateR:
                         if (stats.ID != client.MyID)
                         {
-                            spinlock.Lock();
-                            WorkItem3<Vector2, float, int> item2 = workItemPool.Dequeue();
-                            spinlock.Unlock();
+                            WorkItem3<Vector2, float, int> item2;
+                            lock (workItemPool)
+                                item2 = workItemPool.Dequeue();
                             item2.Arg1 = tempPacket.GetVector(11);
                             item2.Arg2 = tempPacket.Type == GameStatePacketType.CharacterStateL ? -1 : 1;
                             item2.Arg3 = tempPacket.Sequence;
