@@ -68,11 +68,11 @@ namespace BrariTro.Episode1.Controller.Net
         {
             get
             {
-                return Packet.Data[11 + 8];
+                return Packet.Data[GameStatePacket.ExtendedHeaderLength + 8];
             }
             set
             {
-                Packet.Data[11 + 8] = value;
+                Packet.Data[GameStatePacket.ExtendedHeaderLength + 8] = value;
             }
         }
 

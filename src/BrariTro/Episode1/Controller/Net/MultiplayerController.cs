@@ -199,7 +199,7 @@ namespace BrariTro.Episode1.Controller.Net
                             WorkItem3<Vector2, float, int> item2;
                             lock (workItemPool)
                                 item2 = workItemPool.Dequeue();
-                            item2.Arg1 = tempPacket.GetVector(11);
+                            item2.Arg1 = tempPacket.GetVector(GameStatePacket.ExtendedHeaderLength);
                             item2.Arg2 = tempPacket.Type == GameStatePacketType.CharacterStateL ? -1 : 1;
                             item2.Arg3 = tempPacket.Sequence;
                             item2.Callback = stats.Character.SetState;
@@ -240,8 +240,8 @@ namespace BrariTro.Episode1.Controller.Net
         {
             if (localCharacter.Direction == -1f) packetCharState.Type = GameStatePacketType.CharacterStateR;
             else packetCharState.Type = GameStatePacketType.CharacterStateL;
-            packetCharState.SetSingle(localCharacter.Position.X, 11);
-            packetCharState.SetSingle(localCharacter.Position.Y, 15);
+            packetCharState.SetSingle(localCharacter.Position.X, GameStatePacket.ExtendedHeaderLength);
+            packetCharState.SetSingle(localCharacter.Position.Y, GameStatePacket.ExtendedHeaderLength + 4);
             packetCharState.Sequence = gameStateSequenceSend++;
             client.Send(packetCharState.Packet);
         }

@@ -37,10 +37,10 @@ namespace BrariTro.Episode1.Controller.Net
 
         protected void SendControllerState(byte state)
         {
-            statePacket.Data[6] = state;
-            statePacket.SetInt32(sendSenquence++, 7);
-            packetHelper.SetSingle(character.Position.X, 11);
-            packetHelper.SetSingle(character.Position.Y, 15);
+            statePacket.Data[(ushort)GamepadPacketOffset.Data] = state;
+            statePacket.SetInt32(sendSenquence++, (ushort)GamepadPacketOffset.Sequence);
+            packetHelper.SetSingle(character.Position.X, GameStatePacket.ExtendedHeaderLength);
+            packetHelper.SetSingle(character.Position.Y, GameStatePacket.ExtendedHeaderLength + 4);
             client.Send(statePacket);
             lastSentState = state;
         }

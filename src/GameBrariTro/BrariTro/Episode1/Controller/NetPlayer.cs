@@ -27,13 +27,13 @@ namespace BrariTro.Episode1.Controller.Net
         public Vector2 DesiredPosition;
         public void Update(IMulticastPacket packet)
         {
-            int current = packet.GetInt32((ushort)7);
+            int current = packet.GetInt32((ushort)GamepadPacketOffset.Sequence);
             if (current > receiveSequnece)
             {
                 receiveSequnece = current;
                 lastPacketTime = DateTime.Now;
                 last = actual;
-                actual = new VirtualGamepadState(new byte[]{packet.Data[6]});
+                actual = new VirtualGamepadState(new byte[]{packet.Data[(ushort)GamepadPacketOffset.Data]});
             }
         }
         public override void Update()
