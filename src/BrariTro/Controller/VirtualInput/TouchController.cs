@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using BrariTro.Episode1.Controller;
 using BrariTro.Util;
+using ExternalClasses;
 
 namespace CyviTia.XNA.RemoteController
 {
@@ -92,8 +93,8 @@ namespace CyviTia.XNA.RemoteController
                 UpdateArrows();
             else
             {
-                this.vgstate[4] = RectangleHit(this.Attack);
-                this.vgstate[5] = RectangleHit(this.Defence);
+                this.vgstate[ControllerState.ATTACK] = RectangleHit(this.Attack);
+                this.vgstate[ControllerState.DEFENCE] = RectangleHit(this.Defence);
                 UpdateThumbstick();
             }
         }
@@ -108,15 +109,15 @@ namespace CyviTia.XNA.RemoteController
 
             if (RectangleHit(this.UpLeftRegion))
             {
-                this.vgstate[0] = true;
-                this.vgstate[1] = true;
+                this.vgstate[ControllerState.UP] = true;
+                this.vgstate[ControllerState.LEFT] = true;
             }
 
 
             if (RectangleHit(this.UpRightRegion))
             {
-                this.vgstate[0] = true;
-                this.vgstate[3] = true;
+                this.vgstate[ControllerState.UP] = true;
+                this.vgstate[ControllerState.RIGHT] = true;
             }
         }
 
@@ -138,10 +139,10 @@ namespace CyviTia.XNA.RemoteController
                 else
                     ThumbstickHit = true;
 
-                this.vgstate[0] = (Thumbstick.Y <= (ThumbstickDefault.Y - thumbstickThreshold.Y));
-                this.vgstate[1] = (Thumbstick.X <= (ThumbstickDefault.X - thumbstickThreshold.X));
-                this.vgstate[2] = ((Thumbstick.Y >= ThumbstickDefault.Y + thumbstickThreshold.Y));
-                this.vgstate[3] = ((Thumbstick.X >= ThumbstickDefault.X + thumbstickThreshold.X));
+                this.vgstate[ControllerState.UP] = (Thumbstick.Y <= (ThumbstickDefault.Y - thumbstickThreshold.Y));
+                this.vgstate[ControllerState.LEFT] = (Thumbstick.X <= (ThumbstickDefault.X - thumbstickThreshold.X));
+                this.vgstate[ControllerState.DOWN] = ((Thumbstick.Y >= ThumbstickDefault.Y + thumbstickThreshold.Y));
+                this.vgstate[ControllerState.RIGHT] = ((Thumbstick.X >= ThumbstickDefault.X + thumbstickThreshold.X));
 
 
 

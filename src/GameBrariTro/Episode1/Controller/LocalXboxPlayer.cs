@@ -1,5 +1,6 @@
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework;
+using ExternalClasses;
 
 namespace BrariTro.Episode1.Controller
 {
@@ -28,28 +29,28 @@ namespace BrariTro.Episode1.Controller
             bool MoveLeft = ActualState.IsButtonDown(Buttons.DPadLeft) ||
                             ActualState.IsButtonDown(Buttons.LeftThumbstickLeft);
 
-            SetState(MoveLeft, 1);
+            SetState(MoveLeft, ControllerState.LEFT);
 
             bool MoveRight = ActualState.IsButtonDown(Buttons.DPadRight) ||
                                 ActualState.IsButtonDown(Buttons.LeftThumbstickRight);
-            SetState(MoveRight, 3);
+            SetState(MoveRight, ControllerState.RIGHT);
 
             bool MoveUp = ActualState.IsButtonDown(Buttons.DPadUp) ||
                             ActualState.IsButtonDown(Buttons.LeftThumbstickUp);
-            SetState(MoveUp, 0);
+            SetState(MoveUp, ControllerState.UP);
 
             bool MoveDown = ActualState.IsButtonDown(Buttons.DPadDown) ||
                             ActualState.IsButtonDown(Buttons.LeftThumbstickDown);
-            SetState(MoveDown, 2);
+            SetState(MoveDown, ControllerState.DOWN);
 
             bool AttackLeft = ActualState.IsButtonDown(Buttons.A) ||
                          ActualState.IsButtonDown(Buttons.LeftTrigger);
-            SetState(AttackLeft, 4);
+            SetState(AttackLeft, ControllerState.ATTACK);
 
             bool AttackRight = ActualState.IsButtonDown(Buttons.B) ||
                           ActualState.IsButtonDown(Buttons.RightTrigger);
 
-            SetState(AttackRight, 5);
+            SetState(AttackRight, ControllerState.DEFENCE);
         }
 
         public override void Dispose()

@@ -1,6 +1,7 @@
 using System;
 using BrariTro.Episode1.Components;
 using Microsoft.Xna.Framework;
+using ExternalClasses;
 
 namespace BrariTro.Episode1.Controller.AI
 {
@@ -89,13 +90,13 @@ namespace BrariTro.Episode1.Controller.AI
                     {
                         if (pos.X < chPos.X)
                         {
-                            SetState(false, 3);
-                            SetState(true, 1);
+                            SetState(false, ControllerState.RIGHT);
+                            SetState(true, ControllerState.LEFT);
                         }
                         else
                         {
-                            SetState(true, 3);
-                            SetState(false, 1);
+                            SetState(true, ControllerState.RIGHT);
+                            SetState(false, ControllerState.LEFT);
                         }
                         punch = true;
                         break;
@@ -107,17 +108,17 @@ namespace BrariTro.Episode1.Controller.AI
             {
                 this.punchCycles++;
 
-                this.SetState(punchCycles % 20 > 10, 4);
+                this.SetState(punchCycles % 20 > 10, ControllerState.ATTACK);
                 if (this.punchCycles >= 2)
                 {
-                    this.SetState(false, 1);
-                    this.SetState(false, 3);
+                    this.SetState(false, ControllerState.LEFT);
+                    this.SetState(false, ControllerState.RIGHT);
                 }
 
             }
             else if (punchCycles != 0)
             {
-                this.SetState(false, 4);
+                this.SetState(false, ControllerState.ATTACK);
                 this.punchCycles = 0;
                 ResetState(chPos);
             }
@@ -150,7 +151,7 @@ namespace BrariTro.Episode1.Controller.AI
 
                 if (((short)this.end.Behaviour & 15) == 15)
                 {
-                    this.SetState(true, 0);
+                    this.SetState(true, ControllerState.UP);
                 }
             }
 
@@ -161,7 +162,7 @@ namespace BrariTro.Episode1.Controller.AI
 
             if (start.Behaviour == NodeBahaviour.PassLeft || start.Behaviour == NodeBahaviour.PassRight)
             {
-                SetState(true, start.Behaviour == NodeBahaviour.PassLeft ? 1 : 3);
+                SetState(true, start.Behaviour == NodeBahaviour.PassLeft ? ControllerState.LEFT : ControllerState.RIGHT);
             }
             else
             {
@@ -177,7 +178,7 @@ namespace BrariTro.Episode1.Controller.AI
 
         protected void DecideDirection(Vector2 startPoint, Vector2 endPoint)
         {
-            this.SetState(true, startPoint.X > endPoint.X ? 1 : 3);
+            this.SetState(true, startPoint.X > endPoint.X ? ControllerState.LEFT : ControllerState.RIGHT);
         }
 
         private void ResetState(Vector2 chPos)
