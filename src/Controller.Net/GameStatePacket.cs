@@ -24,13 +24,13 @@ namespace BrariTro.Episode1.Controller.Net
 
                 switch (value) {
                     case GameStatePacketType.NextCharacterRespawn: {
-                            Packet.ContentSize = (ushort)14;
+                            Packet.ContentSize = 14;
                         }; break;
                     case GameStatePacketType.PowerupReset: {
-                            Packet.ContentSize = (ushort)11;
+                            Packet.ContentSize = 11;
                         }; break;
                     case GameStatePacketType.CharacterStatistics: {
-                            Packet.ContentSize = (ushort)9;
+                            Packet.ContentSize = 9;
                         }; break;
                     case GameStatePacketType.CharacterStateL:
                     case GameStatePacketType.CharacterStateR:

@@ -314,7 +314,7 @@ namespace BrariTro.TextureMenu
         /// </summary>
         internal void Invoke(MenuItemAction action)
         {
-            object target = action.Target == "Game" ? game : (object)this;
+            object target = action.Target == "Game" ? game : this;
             object[] arguments = action.Argument == null ? new object[0] : new object[] { action.Argument };
             MethodInfo method = target.GetType().GetMethods().First(m => m.Name == action.Method && m.GetParameters().Length == arguments.Length);
             method.Invoke(target, arguments);

@@ -1375,7 +1375,7 @@ namespace BrariTro.Episode1
         private void MenuChoosePlayer_Activated(object sender, EventArgs e)
         {
 			MenuManager.Current["ChoosePlayer"].SelectedItem = 0;
-            (MenuManager.Current.Displayables["startNewGame"] as AMenuItem).Visible = !NewtworkGame;
+            MenuManager.Current.Displayables["startNewGame"].Visible = !NewtworkGame;
             
             if (NewtworkGame)
             {

@@ -38,7 +38,7 @@ namespace BrariTro.Episode1.Controller.AI
 			generator.GetBytes(data);
 
 			// return the data as an int
-            return BitConverter.ToInt32(data, (int)data[1]);
+            return BitConverter.ToInt32(data, data[1]);
 		}
 
         /// <summary>
