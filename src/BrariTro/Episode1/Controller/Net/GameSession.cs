@@ -321,7 +321,7 @@ namespace BrariTro.Episode1.Controller.Net
 
             if (pready)
             {
-                int allReady = client.Presence.Count(ggg => ggg.ReadyToPlay);
+                int allReady = client.Presence.Count(gm => gm.ReadyToPlay);
 
                 if(allReady == client.Presence.Count && GameSessionReady != null)
                 {
